@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 using TelvoDex.Diagnostics;
-using TelvoDex.Sockets;
 using TelvoDex.Structs;
 using TelvoDex.Enumerations;
 using TelvoDex.Utility;

@@ -15,15 +15,10 @@ namespace TelvoDex
     /// Client-side session that dispatches each server reply to a result handler by command id and,
     /// for some commands, by sub-command id.
     /// </summary>
-    internal sealed class MasterControlSession : ControlSession
+    internal sealed partial class MasterControlSession : ControlSession
     {
         #region ::Fields
 
-        /// <summary>
-        /// Cached object list; the NTP branch of the update reply searches it for the NTP object to
-        /// carry its server status into the newly parsed one.
-        /// </summary>
-        List<VNP_BASE_UNIT> _objList;
 
         #endregion ::Fields
 
@@ -46,7 +41,7 @@ namespace TelvoDex
                 // Heartbeats return before logging so they do not flood the debug output.
                 if (header.command == (byte)VNPE_COMMAND_ID.CMD_HEARTBEAT) { return; }
 
-                NiwDebug.WriteLine(String.Format("==3== [{0}:{1}] OnRes.MCS : cmd = {2}, sub_cmd = {3}, res = {4}, len = {5}, seq = {6}",
+                SolralixDebug.WriteLine(String.Format("==3== [{0}:{1}] OnRes.MCS : cmd = {2}, sub_cmd = {3}, res = {4}, len = {5}, seq = {6}",
                     this.Address, this.Port,
                     ((VNPE_COMMAND_ID)header.command).ToString(),
                     ((VNPE_SUB_COMMAND_ID)header.command_sub).ToString(),

@@ -4,7 +4,6 @@ using TelvoDex.Enumerations;
 using TelvoDex.EventArgs;
 using TelvoDex.Network;
 using TelvoDex.Structs;
-using TelvoDex.Threading;
 using TelvoDex.Diagnostics;
 using System.Runtime.InteropServices;
 using TelvoDex.Utility;
@@ -50,11 +49,11 @@ namespace TelvoDex
                 // the whole event.
                 if (evt_hdr.headerCRC != 1)
                 {
-                    NiwDebug.WriteLine("[SL][MCS][OnEvent] : headerCRC");
+                    SolralixDebug.WriteLine("[SL][MCS][OnEvent] : headerCRC");
                     return;
                 }
 
-                NiwDebug.WriteLine(String.Format("===== [{0}:{1}] OnEvt.MCS : evt = {2}, sub_evt = {3}, len = {4}",
+                SolralixDebug.WriteLine(String.Format("===== [{0}:{1}] OnEvt.MCS : evt = {2}, sub_evt = {3}, len = {4}",
                 Address, Port, (VNPE_EVENT_ID)evt_hdr.event_id, (VNPE_SUB_COMMAND_ID)evt_hdr.reserved1, evt_hdr.length));
 
                 switch ((VNPE_EVENT_ID)evt_hdr.event_id)
@@ -121,7 +120,7 @@ namespace TelvoDex
                                     // the buffer before any array is allocated or copied.
                                     if (!IsEventLengthValid(pk, evt_hdr.length))
                                     {
-                                        NiwDebug.WriteLine("[SL][MCS][OnEvent] : length");
+                                        SolralixDebug.WriteLine("[SL][MCS][OnEvent] : length");
                                         break;
                                     }
                                     byte[] xml_stream = new byte[evt_hdr.length];
@@ -339,7 +338,7 @@ namespace TelvoDex
                                                     camera.event_type != VNP_BASE_UNIT.VNP_EVENT_DISCONNECTED &&
                                                     camera.event_type == VNP_BASE_UNIT.VNP_EVENT_HIDDEN)
                                                 {
-                                                    int idx = GetObjectIndex(camera.uid, (int)camera.type, (int)camera.sub_type);
+                                                    int idx = GetObjectIndex(camera.uid, camera.type, camera.sub_type);
 
                                                     // Cameras not already in the cache are skipped; this
                                                     // branch never adds them.
@@ -438,7 +437,7 @@ namespace TelvoDex
                         {
                             if (!IsEventLengthValid(pk, evt_hdr.length))
                             {
-                                NiwDebug.WriteLine("[SL][MCS][OnEvent] : length");
+                                SolralixDebug.WriteLine("[SL][MCS][OnEvent] : length");
                                 break;
                             }
                             // The length is checked before the buffer is allocated, for the same
@@ -473,7 +472,7 @@ namespace TelvoDex
                         {
                             if (!IsEventLengthValid(pk, evt_hdr.length))
                             {
-                                NiwDebug.WriteLine("[SL][MCS][OnEvent] : length");
+                                SolralixDebug.WriteLine("[SL][MCS][OnEvent] : length");
                                 break;
                             }
                             byte[] stream = new byte[evt_hdr.length];

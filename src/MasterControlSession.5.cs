@@ -13,15 +13,6 @@ namespace TelvoDex
 {
     internal sealed partial class MasterControlSession : ControlSession
     {
-        /// <summary>
-        /// Held while _objList is searched and modified in OnResultToChangeObject_NoDisk.
-        /// </summary>
-        private object _thisLock;
-        private List<VNP_BASE_UNIT> _objList;
-        /// <summary>
-        /// Maps a business station uid to the uids of the devices that belong to it.
-        /// </summary>
-        private Dictionary<uint, List<uint>> authCamera;
 
         private void OnResultToDeleteLogSearchResults(Packet<VNP_CMD_HEADER> packet)
         {

@@ -47,52 +47,52 @@ namespace TelvoDex
             if (header.rescode == Result.OK)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_OK, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_OK, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if(header.rescode == 775)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_OK, Data = recvObjList });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_OK, Data = recvObjList });
             }
             else if (header.rescode == 4353)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.UserNotFound, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.UserNotFound, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4354)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.PasswordInvalid, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.PasswordInvalid, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4355)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.UserCountExceeded, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.UserCountExceeded, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 1321)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.DeviceModelMismatch, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DeviceModelMismatch, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 1027)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.MacMismatch, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.MacMismatch, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 768)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.FailedToSend, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.FailedToSend, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 769)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.FailedToReceive, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.FailedToReceive, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 2)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.ObjectNotExist, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.ObjectNotExist, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 513)
             {
@@ -103,48 +103,48 @@ namespace TelvoDex
                     if (obj.type == (uint)ITEM_TYPE.MANUAL_ADDRESS || obj.type == (uint)ITEM_TYPE.DHCP ||
                        obj.type == (uint)ITEM_TYPE.LAN || obj.type == (uint)ITEM_TYPE.PPPOE)
                     {
-                        FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.NotConnected, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                        FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.NotConnected, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
                     }
                     else if (obj.type == (uint)ITEM_TYPE.DDNS)
                     {
-                        FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.DDNSConnectionRefused, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                        FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DDNSConnectionRefused, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
                     }
                 }
             }
             else if (header.rescode == 515)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.NetworkError, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.NetworkError, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 772)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.ParameterInvalid, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.ParameterInvalid, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 1030)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.DuplicateAddressesNotAllowed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DuplicateAddressesNotAllowed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 1284)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.DBError, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DBError, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 1029)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.UnauthorizedUserAccount, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.UnauthorizedUserAccount, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4613)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.BannedUserAccount, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.BannedUserAccount, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4622)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.DuplicateNamesNotAllowed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DuplicateNamesNotAllowed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4624)
             {
@@ -156,59 +156,59 @@ namespace TelvoDex
                     }
 
                     UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                    FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.DuplicateItemEncountered, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                    FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DuplicateItemEncountered, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
                 }
             }
             else if (header.rescode == 4628)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.WindowsLogonFailed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.WindowsLogonFailed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4630)
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_OK, Description = TelvoDex.Enumerations.Description.UseSystemRestart, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_OK, Description = Description.UseSystemRestart, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4633)
             {
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.MinDiskSpaceInsufficient, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.MinDiskSpaceInsufficient, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4634)
             {
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.DiskNoMoreFreeSpace, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DiskNoMoreFreeSpace, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4637)
             {
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.InvalidDrivePath, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.InvalidDrivePath, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4639)
             {
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.InvalidUSBHDDPath, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.InvalidUSBHDDPath, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4640)
             {
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.InvalidNetworkDrivePath, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.InvalidNetworkDrivePath, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4638)
             {
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.CameraAuthority, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.CameraAuthority, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4636)
             {
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.IPOLISDDNSIDNotFound, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.IPOLISDDNSIDNotFound, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4641)
             {
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.NotSupportModel, Data = recvObjList });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.NotSupportModel, Data = recvObjList });
             }
             else if (header.rescode == 1031)
             {
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Description = TelvoDex.Enumerations.Description.MacConflicted, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.MacConflicted, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else
             {
                 UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
-                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = TelvoDex.Enumerations.ResponseCode.ChangeObject_Failed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
         }
         #endregion
@@ -223,7 +223,7 @@ namespace TelvoDex
 
             DeviceEventArgs e = new DeviceEventArgs();
             e.Seq = header.sequence;
-            e.ResponseCode = (header.rescode == Result.OK) ? TelvoDex.Enumerations.ResponseCode.ChangeVideoSettings_OK : TelvoDex.Enumerations.ResponseCode.ChangeVideoSettings_Failed;
+            e.ResponseCode = (header.rescode == Result.OK) ? ResponseCode.ChangeVideoSettings_OK : ResponseCode.ChangeVideoSettings_Failed;
             e.Command = header.command;
             e.SubCommand = header.command_sub;
 
@@ -285,11 +285,11 @@ namespace TelvoDex
 
             if (header.rescode == Result.OK)
             {
-                e.ResponseCode = TelvoDex.Enumerations.ResponseCode.TestEmail_OK;
+                e.ResponseCode = ResponseCode.TestEmail_OK;
             }
             else
             {
-                e.ResponseCode = TelvoDex.Enumerations.ResponseCode.TestEmail_Failed;
+                e.ResponseCode = ResponseCode.TestEmail_Failed;
             }
 
             FireResponse(e);
@@ -311,7 +311,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestDDNS_OK,
+                    ResponseCode = ResponseCode.TestDDNS_OK,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -325,8 +325,8 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestDDNS_Failed,
-                    Description = TelvoDex.Enumerations.Description.DDNSConnectionRefused,
+                    ResponseCode = ResponseCode.TestDDNS_Failed,
+                    Description = Description.DDNSConnectionRefused,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -340,8 +340,8 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestDDNS_Failed,
-                    Description = TelvoDex.Enumerations.Description.FailedToSend,
+                    ResponseCode = ResponseCode.TestDDNS_Failed,
+                    Description = Description.FailedToSend,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -355,8 +355,8 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestDDNS_Failed,
-                    Description = TelvoDex.Enumerations.Description.FailedToReceive,
+                    ResponseCode = ResponseCode.TestDDNS_Failed,
+                    Description = Description.FailedToReceive,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -370,8 +370,8 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestDDNS_Failed,
-                    Description = TelvoDex.Enumerations.Description.UnauthorizedUserAccount,
+                    ResponseCode = ResponseCode.TestDDNS_Failed,
+                    Description = Description.UnauthorizedUserAccount,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -385,8 +385,8 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestDDNS_Failed,
-                    Description = TelvoDex.Enumerations.Description.BannedUserAccount,
+                    ResponseCode = ResponseCode.TestDDNS_Failed,
+                    Description = Description.BannedUserAccount,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -400,8 +400,8 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestDDNS_Failed,
-                    Description = TelvoDex.Enumerations.Description.IPOLISDDNSIDNotFound,
+                    ResponseCode = ResponseCode.TestDDNS_Failed,
+                    Description = Description.IPOLISDDNSIDNotFound,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -414,7 +414,7 @@ namespace TelvoDex
 
                 FireResponse(new DeviceEventArgs { 
                     Seq = header.sequence, 
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestDDNS_Failed,
+                    ResponseCode = ResponseCode.TestDDNS_Failed,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -438,7 +438,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestFTPBackup_OK,
+                    ResponseCode = ResponseCode.TestFTPBackup_OK,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -452,7 +452,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.TestFTPBackup_Failed,
+                    ResponseCode = ResponseCode.TestFTPBackup_Failed,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -487,7 +487,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.CalculateManualBackupSize_OK,
+                    ResponseCode = ResponseCode.CalculateManualBackupSize_OK,
                     Data = result,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -499,7 +499,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.CalculateManualBackupSize_Failed,
+                    ResponseCode = ResponseCode.CalculateManualBackupSize_Failed,
                     Command = header.command,
                     SubCommand = header.command_sub
                 });
@@ -519,7 +519,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.ManualBackup_OK,
+                    ResponseCode = ResponseCode.ManualBackup_OK,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -533,7 +533,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.ManualBackup_InProgress,
+                    ResponseCode = ResponseCode.ManualBackup_InProgress,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -547,7 +547,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.ManualBackup_Canceled,
+                    ResponseCode = ResponseCode.ManualBackup_Canceled,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -561,8 +561,8 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.ManualBackup_Failed,
-                    Description = TelvoDex.Enumerations.Description.NotEnoughDiskSpace,
+                    ResponseCode = ResponseCode.ManualBackup_Failed,
+                    Description = Description.NotEnoughDiskSpace,
                     Data = recvStruct
                 });
             }
@@ -574,7 +574,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.ManualBackup_Failed,
+                    ResponseCode = ResponseCode.ManualBackup_Failed,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub
@@ -588,7 +588,7 @@ namespace TelvoDex
                 FireResponse(new DeviceEventArgs
                 {
                     Seq = header.sequence,
-                    ResponseCode = TelvoDex.Enumerations.ResponseCode.ManualBackup_Failed,
+                    ResponseCode = ResponseCode.ManualBackup_Failed,
                     Data = recvStruct,
                     Command = header.command,
                     SubCommand = header.command_sub

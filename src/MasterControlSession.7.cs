@@ -9,7 +9,7 @@ using TelvoDex.Network;
 
 namespace TelvoDex
 {
-    sealed partial class MasterControlSession : TelvoDex.ControlSession
+    sealed partial class MasterControlSession : ControlSession
     {
         #region Member Functions(Packet)
         /// <summary>
@@ -26,7 +26,7 @@ namespace TelvoDex
                 byte[] data = GetPayload(packet);
 
                 base.FireResponse(new DeviceEventArgs() { Seq = header.sequence, ResponseCode = ResponseCode.CancelManualBackup_OK,
-                                  Data = data, Command = (Command)header.command, SubCommand = (Command)header.command_sub });
+                                  Data = data, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4618)
             {
@@ -37,8 +37,8 @@ namespace TelvoDex
                     ResponseCode = ResponseCode.CancelManualBackup_Failed,
                     Description = Description.RequestDenied,
                     Data = data,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else if (header.rescode == VMSCommon.RSA_NOT_EXIST_MANUAL_BACKUP)
@@ -48,8 +48,8 @@ namespace TelvoDex
                 base.FireResponse(new DeviceEventArgs() { Seq = header.sequence,
                     ResponseCode = ResponseCode.CancelManualBackup_Failed,
                     Data = data,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else
@@ -60,8 +60,8 @@ namespace TelvoDex
                     Seq = header.sequence,
                     ResponseCode = ResponseCode.CancelManualBackup_Failed,
                     Data = data,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
         }
@@ -81,16 +81,16 @@ namespace TelvoDex
                     Seq = header.sequence,
                     ResponseCode = ResponseCode.DeleteRecordingFiles_OK,
                     Data = data,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else
             {
                 base.FireResponse(new DeviceEventArgs() { Seq = header.sequence,
                     ResponseCode = ResponseCode.DeleteRecordingFiles_Failed,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
         }
@@ -116,16 +116,16 @@ namespace TelvoDex
                     Seq = header.sequence,
                     ResponseCode = ResponseCode.AutoDiskDistribution_OK,
                     Data = objList,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else
             {
                 base.FireResponse(new DeviceEventArgs() { Seq = header.sequence,
                     ResponseCode = ResponseCode.AutoDiskDistribution_Failed,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
         }
@@ -155,8 +155,8 @@ namespace TelvoDex
                     Seq = header.sequence,
                     ResponseCode = ResponseCode.DeviceConnection_OK,
                     Data = objList,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else if (header.rescode == VMSCommon.RSA_USER_NOT_FOUND)
@@ -168,8 +168,8 @@ namespace TelvoDex
                     ResponseCode = ResponseCode.DeviceConnection_Failed,
                     Description = Description.UserNotFound,
                     Data = objList,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else if (header.rescode == VMSCommon.RSA_RIGHT_PASSWD)
@@ -181,8 +181,8 @@ namespace TelvoDex
                     ResponseCode = ResponseCode.DeviceConnection_Failed,
                     Description = Description.PasswordInvalid,
                     Data = objList,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else if (header.rescode == VMSCommon.RSA_MAX_CONNECTION)
@@ -194,8 +194,8 @@ namespace TelvoDex
                     ResponseCode = ResponseCode.DeviceConnection_Failed,
                     Description = Description.UserCountExceeded,
                     Data = objList,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else if (header.rescode == VMSCommon.RSA_ALREADY_CONNECTED_VIEW_DEVICE)
@@ -224,8 +224,8 @@ namespace TelvoDex
                     ResponseCode = ResponseCode.DeviceConnection_Failed,
                     Description = Description.NotConnected,
                     Data = objList,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else if (header.rescode == 515)
@@ -249,8 +249,8 @@ namespace TelvoDex
                     ResponseCode = ResponseCode.DeviceConnection_Failed,
                     Description = Description.MacMismatch,
                     Data = objList,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else if (header.rescode == VMSCommon.RSA_ERR_DB_FAIL)
@@ -262,8 +262,8 @@ namespace TelvoDex
                     ResponseCode = ResponseCode.DeviceConnection_Failed,
                     Description = Description.DBError,
                     Data = objList,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
             else if (header.rescode == VMSCommon.RSA_NO_PERMISSION)
@@ -280,8 +280,8 @@ namespace TelvoDex
                     Seq = header.sequence,
                     ResponseCode = ResponseCode.DeviceConnection_Failed,
                     Data = objList,
-                    Command = (Command)header.command,
-                    SubCommand = (Command)header.command_sub
+                    Command = header.command,
+                    SubCommand = header.command_sub
                 });
             }
         }

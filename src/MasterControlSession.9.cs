@@ -1,6 +1,5 @@
 using TelvoDex.Diagnostics;
 using TelvoDex.Enumerations;
-using TelvoDex.Events;
 using TelvoDex.Structs;
 using TelvoDex.Utility;
 using System;
@@ -277,7 +276,7 @@ namespace TelvoDex
                             foreach (XMLHelper userxml in userxmlList)
                             {
                                 VNP_BASE_UNIT user = userxml.XmlToObj<VNP_BASE_UNIT>();
-                                user.type = (uint)VNPE_DEVICE_TYPE.VNP_OTYPE_USER;
+                                user.type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_USER;
                                 objList.Add(user);
                             }
                             break;
@@ -469,7 +468,7 @@ namespace TelvoDex
         }
 
 
-        private void ParseNiwLogList(ref List<VNP_LOG_ITEM> logList, byte[] logStructs, int offset, int size)
+        private void ParseSolralixLogList(ref List<VNP_LOG_ITEM> logList, byte[] logStructs, int offset, int size)
         {
             ParseXmlLogList(ref logList, logStructs, offset, size);
         }
@@ -523,16 +522,16 @@ namespace TelvoDex
             cmd_header.majorversion = 2;
             cmd_header.minorversion = 0;
             cmd_header.type = 1;
-            cmd_header.command = (ushort)VNPE_COMMAND_ID.VNP_CMD_INTERNET_TIME;
+            cmd_header.command = (byte)VNPE_COMMAND_ID.VNP_CMD_INTERNET_TIME;
             cmd_header.length = (uint)Marshal.SizeOf(typeof(VNP_INTERNET_TIME));
             cmd_header.session = this.SessionID;
 
             VNP_INTERNET_TIME internetTime = new VNP_INTERNET_TIME();
             ObjectByteArrayConverter.StringToByte(url).CopyTo(internetTime.url, 0);
 
-            NiwDebug.WriteLine("==1== [" + this.Address + ":" + this.Port + "]   Req.MCS : cmd = " + (VNPE_COMMAND_ID)cmd_header.command + ", seq = " + cmd_header.sequence);
+            SolralixDebug.WriteLine("==1== [" + this.Address + ":" + this.Port + "]   Req.MCS : cmd = " + (VNPE_COMMAND_ID)cmd_header.command + ", seq = " + cmd_header.sequence);
             this._socketConnection.BeginSend(cmd_header, internetTime);
-            NiwDebug.WriteLine("==2== [" + this.Address + ":" + this.Port + "]   Req.MCS : cmd = " + (VNPE_COMMAND_ID)cmd_header.command + ", seq = " + cmd_header.sequence);
+            SolralixDebug.WriteLine("==2== [" + this.Address + ":" + this.Port + "]   Req.MCS : cmd = " + (VNPE_COMMAND_ID)cmd_header.command + ", seq = " + cmd_header.sequence);
         }
         #endregion
     }

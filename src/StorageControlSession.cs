@@ -8,13 +8,13 @@ namespace TelvoDex
     using System.Runtime.InteropServices;
     using System.Text;
 
-    using TelvoDex.Network;
-    using TelvoDex.Utility;
-    using TelvoDex.Information;
-    using TelvoDex.Diagnostics;
-    using TelvoDex.Enumerations;
-    using TelvoDex.Structs;
-    using TelvoDex.EventArgs;
+    using Network;
+    using Utility;
+    using Information;
+    using Diagnostics;
+    using Enumerations;
+    using Structs;
+    using EventArgs;
 
     internal sealed class StorageControlSession : ControlSession
     {
@@ -882,7 +882,7 @@ namespace TelvoDex
 
             byte[] body = heartbeatHelper.XmlToArray();
 
-            this.RequestXml(VNPE_COMMAND_ID.CMD_HEARTBEAT, body, this.Seq.Increment());
+            this.RequestXml(VNPE_COMMAND_ID.CMD_HEARTBEAT, body, Seq.Increment());
         }
 
         private void OnResultToAuthenticate(Packet<VNP_CMD_HEADER> packet)
@@ -1025,7 +1025,7 @@ namespace TelvoDex
 
             VNPE_PROTOCOL_TYPE protocol = (VNPE_PROTOCOL_TYPE)ObjectByteArrayConverter.ToInt32(helper.GetAttribute("protocol"));
             VNP_MREQ_COMMAND cmd = (VNP_MREQ_COMMAND)ObjectByteArrayConverter.ToInt32(helper.GetAttribute("cmd"));
-            InterfaceParams.MediaItem mediaItem = new TelvoDex.InterfaceParams.MediaItem();
+            InterfaceParams.MediaItem mediaItem = new InterfaceParams.MediaItem();
             mediaItem.uid = ObjectByteArrayConverter.ToUInt32(helper.GetAttribute("uid"));
             mediaItem._mediaID = ObjectByteArrayConverter.ToUInt32(helper.GetAttribute("media_session_id"));
             mediaItem._mediaType = ObjectByteArrayConverter.ToInt32(helper.GetAttribute("mtype"));

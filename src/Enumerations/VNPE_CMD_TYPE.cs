@@ -1,0 +1,10 @@
+namespace TelvoDex.Enumerations
+{
+    /// <summary>
+    /// Value of VNP_CMD_HEADER.type in a request.
+    /// </summary>
+    public static class VNPE_CMD_TYPE
+    {
+        public const byte VNPE_CMD_REQUEST = 1;
+    }
+}

@@ -1,0 +1,12 @@
+using System.Runtime.InteropServices;
+
+namespace TelvoDex.Structs
+{
+    /// <summary>
+    /// A receiver of an e-mail configuration (parent_l_uid is the e-mail).
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public class VNP_EMAIL_RECEIVER : VNP_BASE_UNIT
+    {
+    }
+}
