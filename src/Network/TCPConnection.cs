@@ -99,8 +99,15 @@ namespace TelvoDex.Network
             _worker.RequestStop();
             _waiter.Set();
 
+            // What is still queued, such as a logout, is written before the socket closes.
             try
             {
+                lock (_sendQueue)
+                {
+                    while (_sendQueue.Count > 0)
+                        _socket.Send(_sendQueue.Dequeue());
+                }
+
                 _socket.Shutdown(SocketShutdown.Both);
             }
             catch (SocketException)
@@ -147,28 +154,20 @@ namespace TelvoDex.Network
         {
             _waiter.WaitOne(1000, false);
 
-            while (_connected)
+            try
             {
-                byte[] bytes;
-
+                // Writes happen under the queue's lock, so a closing flush never interleaves.
                 lock (_sendQueue)
                 {
-                    if (_sendQueue.Count == 0)
-                        return;
-
-                    bytes = _sendQueue.Dequeue();
+                    while (_connected && _sendQueue.Count > 0)
+                        _socket.Send(_sendQueue.Dequeue());
                 }
+            }
+            catch (Exception e)
+            {
+                Debug.WriteLine(e.ToString(), "[TCPConnection.OnThreadSend]");
 
-                try
-                {
-                    _socket.Send(bytes);
-                }
-                catch (Exception e)
-                {
-                    Debug.WriteLine(e.ToString(), "[TCPConnection.OnThreadSend]");
-
-                    Disconnect(Description.FailedToSend);
-                }
+                Disconnect(Description.FailedToSend);
             }
         }
 

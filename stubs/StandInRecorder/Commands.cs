@@ -1,0 +1,21 @@
+namespace StandInRecorder
+{
+    /// <summary>
+    /// Console commands: each line asks the stand-in to change its state or send an event.
+    /// </summary>
+    public partial class Recorder
+    {
+        public string Command(string line)
+        {
+            string[] words = line.Trim().Split(' ');
+            switch (words[0])
+            {
+                case "reorder":
+                    Reorder = !Reorder;
+                    return "reorder " + (Reorder ? "on" : "off");
+                default:
+                    return "unknown command: " + line;
+            }
+        }
+    }
+}
