@@ -1776,14 +1776,20 @@ namespace TelvoDex
 		}
 
 		/// <summary>
-		/// Opens the master connection for a group. The first call for an ID creates the
-		/// ServerGroup, wires its four callbacks to this class and adds it to the list; a call for
-		/// an ID already present runs Disconnect first, which closes that group's open streams.
+		/// Opens the master connection for a group. Each call creates the ServerGroup, wires its
+		/// four callbacks to this class and adds it to the list; a call for an ID already present
+		/// runs Disconnect first, which closes that group's open streams and removes it.
 		/// </summary>
 		public void Connect(int serverGroupID, string address, int controlPort, string userID, string password, VNPE_MODE clientMode, ConnectType connectType)
 		{
 			ServerGroup serverGroup = _serverGroupList.Find(item => item.ServerGroupID == serverGroupID);
-			if (serverGroup == null)
+			if (serverGroup != null)
+			{
+				// Disconnect closes the group's streams and takes it out of the list, so a new
+				// group takes its place below.
+				this.Disconnect(serverGroupID);
+			}
+
 			{
 				serverGroup = new ServerGroup(serverGroupID);
 				// Handlers are attached before MasterConnect, so events raised while connecting
@@ -1793,11 +1799,6 @@ namespace TelvoDex
 				serverGroup.Video += new ServerGroup.MediaEventSink(OnVideo);
 				serverGroup.Audio += new ServerGroup.MediaEventSink(OnAudio);
 				_serverGroupList.Add(serverGroup);
-			}
-			else
-			{
-				// Disconnect closes the group's streams and takes it out of the list.
-				this.Disconnect(serverGroupID);
 			}
 
 			// Address, port, credentials, client mode and connect type go to the group unchanged.

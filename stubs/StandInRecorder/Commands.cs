@@ -14,7 +14,7 @@ namespace StandInRecorder
                     Reorder = !Reorder;
                     return "reorder " + (Reorder ? "on" : "off");
                 default:
-                    return "unknown command: " + line;
+                    return MasterCommand(words) ?? StorageCommand(words) ?? "unknown command: " + line;
             }
         }
     }

@@ -26,5 +26,13 @@ namespace StandInRecorder
                     break;
             }
         }
+
+        /// <summary>
+        /// Console commands of this session; null for a command that is not one of them.
+        /// </summary>
+        string MasterCommand(string[] words)
+        {
+            return null;
+        }
     }
 }

@@ -17,5 +17,13 @@ namespace StandInRecorder
                     break;
             }
         }
+
+        /// <summary>
+        /// Console commands of this session; null for a command that is not one of them.
+        /// </summary>
+        string StorageCommand(string[] words)
+        {
+            return null;
+        }
     }
 }
