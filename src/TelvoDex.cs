@@ -1045,10 +1045,10 @@ namespace TelvoDex
 					// its session ID.
 					if (mediaSessionID > 0)
 					{
-						uint _mediaID = MediaList[mediaSessionID].mediaID;
+						uint _multicastMediaID = MediaList[mediaSessionID].multicastMediaID;
 
-						if (MulticastMediaList.ContainsKey(_mediaID)) 
-							MulticastMediaList.Remove(_mediaID);
+						if (MulticastMediaList.ContainsKey(_multicastMediaID)) 
+							MulticastMediaList.Remove(_multicastMediaID);
 						MediaList.Remove(mediaSessionID);
 						return -1;
 					}

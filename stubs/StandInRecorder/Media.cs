@@ -26,6 +26,7 @@ namespace StandInRecorder
         {
             public Client Owner;
             public uint Session;
+            public uint FrameSession;
             public uint Camera;
             public byte MediaType;
             public ushort Width;
@@ -46,6 +47,12 @@ namespace StandInRecorder
         /// </summary>
         internal bool Reorder { get; set; }
 
+        /// <summary>
+        /// Offers live video as multicast: a live stream's frames carry the camera's multicast
+        /// media ID (its uid) instead of the session, sent over the client's UDP media channel.
+        /// </summary>
+        public bool Multicast { get; set; }
+
         bool OnMediaCommand(Client client, VNP_CMD_HEADER header, byte[] body)
         {
             switch ((VNPE_COMMAND_ID)header.command)
@@ -55,7 +62,7 @@ namespace StandInRecorder
                     {
                         is_daylight = (byte)(int)_state.Attribute("is_daylight"),
                         port = (uint)Port + 2,
-                        protocol = (byte)(UdpMedia ? VNPE_PROTOCOL_TYPE.PROTOCOL_UDP : VNPE_PROTOCOL_TYPE.PROTOCOL_TCP),
+                        protocol = (byte)(Multicast ? VNPE_PROTOCOL_TYPE.PROTOCOL_MULTICAST : UdpMedia ? VNPE_PROTOCOL_TYPE.PROTOCOL_UDP : VNPE_PROTOCOL_TYPE.PROTOCOL_TCP),
                         timezone = (int)_state.Attribute("timezone")
                     };
                     byte[] bytes = null;
@@ -91,6 +98,7 @@ namespace StandInRecorder
             uint session = request.GetAttribute("media_session_id").ToUInt32();
             uint camera = request.GetAttribute("uid").ToUInt32();
             string cmd = request.GetAttribute("cmd");
+            bool multicast = request.GetAttribute("protocol") == ((int)VNPE_PROTOCOL_TYPE.PROTOCOL_MULTICAST).ToString();
             int rescode = 0;
 
             lock (_lock)
@@ -112,6 +120,7 @@ namespace StandInRecorder
                         {
                             Owner = client,
                             Session = session,
+                            FrameSession = multicast ? camera : session,
                             Camera = camera,
                             MediaType = (byte)request.GetAttribute("mtype").ToInt32(),
                             Width = (ushort)(int)resolution.Attribute("width"),
@@ -129,12 +138,19 @@ namespace StandInRecorder
 
             Report("media " + (cmd == "0" ? "open" : "close") + " camera " + camera + " session " + session + (rescode == 0 ? "" : " refused"));
 
-            Reply(client, header, rescode, Recorder.Bytes(new XElement("CMD_MEDIA_REQUEST",
-                new XAttribute("protocol", UdpMedia ? (int)VNPE_PROTOCOL_TYPE.PROTOCOL_UDP : (int)VNPE_PROTOCOL_TYPE.PROTOCOL_TCP),
+            XElement reply = new XElement("CMD_MEDIA_REQUEST",
+                new XAttribute("protocol", request.GetAttribute("protocol")),
                 new XAttribute("cmd", cmd),
                 new XAttribute("uid", camera),
                 new XAttribute("media_session_id", session),
-                new XAttribute("mtype", request.GetAttribute("mtype")))));
+                new XAttribute("mtype", request.GetAttribute("mtype")));
+            if (multicast)
+            {
+                reply.Add(new XAttribute("multicast_media_id", camera),
+                    new XAttribute("multicast_ip", BitConverter.ToUInt32(IPAddress.Parse("239.0.0.1").GetAddressBytes(), 0)),
+                    new XAttribute("multicast_port", Port + 2));
+            }
+            Reply(client, header, rescode, Recorder.Bytes(reply));
         }
 
         /// <summary>
@@ -225,7 +241,7 @@ namespace StandInRecorder
                     type = (byte)VNPE_RECV_TYPE.MEDIA_PACKET,
                     is_extension = (byte)(offset == 0 ? 1 : 0),
                     length = (uint)chunk.Length,
-                    media_session = stream.Session,
+                    media_session = stream.FrameSession,
                     frame_sequence = stream.FrameSequence,
                     packet_sequence = stream.PacketSequence++
                 };

@@ -27,10 +27,10 @@ namespace TelvoDex.Tests
         public readonly Log<DeviceEventArgs> Events = new Log<DeviceEventArgs>();
         public readonly Log<string> Reports = new Log<string>();
 
-        public Session(bool udp = false, bool signIn = true, int searchPort = 0)
+        public Session(bool udp = false, bool signIn = true, int searchPort = 0, bool multicast = false)
         {
             int port = Interlocked.Add(ref _nextPort, 5);
-            Recorder = new Recorder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "recorder-state.xml"), port, searchPort, udp);
+            Recorder = new Recorder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "recorder-state.xml"), port, searchPort, udp) { Multicast = multicast };
             Recorder.Reported += Reports.Add;
             Recorder.Start();
 
