@@ -72,7 +72,7 @@ namespace TelvoDex.Network
 
         public override void Disconnect()
         {
-            Close();
+            Disconnect(Description.Default);
         }
 
         public override void Disconnect(Description description)

@@ -10,6 +10,9 @@ namespace StandInRecorder
             string[] words = line.Trim().Split(' ');
             switch (words[0])
             {
+                case "mute":
+                    Mute = !Mute;
+                    return "mute " + (Mute ? "on" : "off");
                 case "reorder":
                     Reorder = !Reorder;
                     return "reorder " + (Reorder ? "on" : "off");

@@ -56,6 +56,11 @@ namespace StandInRecorder
             _config = Encoding.UTF8.GetBytes(_objects.ToString());
         }
 
+        /// <summary>
+        /// Leaves heartbeats unanswered, as a recorder that stopped responding would.
+        /// </summary>
+        internal bool Mute { get; set; }
+
         public int Port { get; private set; }
         public int SearchPort { get; private set; }
         public bool UdpMedia { get; private set; }
@@ -168,6 +173,7 @@ namespace StandInRecorder
                 }
             }
 
+            Report((client.IsMaster ? "master" : "storage") + " connection closed");
             Drop(client);
         }
 
@@ -197,7 +203,9 @@ namespace StandInRecorder
                     client.Socket.Shutdown(SocketShutdown.Both);
                     return true;
                 case VNPE_COMMAND_ID.CMD_HEARTBEAT:
-                    Reply(client, header, 0, null);
+                    Report((client.IsMaster ? "master" : "storage") + " heartbeat session " + client.Session);
+                    if (!Mute)
+                        Reply(client, header, 0, null);
                     return true;
             }
 
