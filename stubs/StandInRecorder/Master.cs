@@ -22,7 +22,8 @@ namespace StandInRecorder
                     }
                     break;
                 default:
-                    Report("master: unhandled " + (VNPE_COMMAND_ID)header.command);
+                    if (!OnMaintenance(client, header, body))
+                        Report("master: unhandled " + (VNPE_COMMAND_ID)header.command);
                     break;
             }
         }
@@ -32,7 +33,7 @@ namespace StandInRecorder
         /// </summary>
         string MasterCommand(string[] words)
         {
-            return null;
+            return MaintenanceCommand(words);
         }
     }
 }
