@@ -243,6 +243,7 @@ namespace TelvoDex
             DeviceEventArgs e = new DeviceEventArgs();
             e.Seq = header.sequence;
             e.ResponseCode = (header.rescode == Result.OK) ? ResponseCode.NetworkTime_Connected : ResponseCode.NetworkTime_Disconnected;
+            e.Command = header.command;
 
             FireResponse(e);
         }

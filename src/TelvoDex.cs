@@ -619,7 +619,7 @@ namespace TelvoDex
 				List<VNP_BASE_UNIT> list1 = list.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA_ALARM && (item as VNP_EMAIL_CAMERA_ALARM).email_uid == obj3.uid);
 				foreach (VNP_BASE_UNIT obj in list1)
 				{
-					xmlHelper.BeginNode("ALARM", obj3);
+					xmlHelper.BeginNode("ALARM", obj);
 					xmlHelper.EndNode();
 				}
 				xmlHelper.EndNode();
@@ -762,11 +762,8 @@ namespace TelvoDex
 				// The buffer has the unmanaged size of VNP_DEVICE, which ObjectToByteArray fills.
 				byte[] sendData = new byte[Marshal.SizeOf(typeof(VNP_DEVICE))];
 				ObjectByteArrayConverter.ObjectToByteArray(device, ref sendData);
-				// This XMLHelper constructor builds the payload from the structure bytes starting
-				// at offset 0.
-				XMLHelper xmlHelper = new XMLHelper(sendData, 0);
-				byte[] xmlArray = xmlHelper.XmlToArray();
-				serverGroup.RequestMaster(VNPE_COMMAND_ID.CMD_DEVICE_CONNECT, xmlArray, Seq.Increment());
+				// The structure bytes are the payload as they are.
+				serverGroup.RequestMaster(VNPE_COMMAND_ID.CMD_DEVICE_CONNECT, sendData, Seq.Increment());
 			}
 		}
 

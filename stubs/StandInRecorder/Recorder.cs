@@ -161,9 +161,10 @@ namespace StandInRecorder
                 {
                     if (!OnCommon(client, header, body) && (master || !OnMediaCommand(client, header, body)))
                     {
-                        if (master)
+                        // The disk-information list is a CMD_GET_OBJECT sub-command: Maintenance.cs's.
+                        if (master && (header.command != (byte)VNPE_COMMAND_ID.CMD_GET_OBJECT || !OnMaintenance(client, header, body)))
                             OnMaster(client, header, body);
-                        else
+                        else if (!master)
                             OnStorage(client, header, body);
                     }
                 }
