@@ -139,7 +139,7 @@ namespace StandInRecorder
 
         IEnumerable<XElement> Hosts()
         {
-            return _state.Element("NETWORK").Elements("HOST");
+            return _state.Elements("NETWORK").Elements("HOST");
         }
 
         /// <summary>
@@ -339,8 +339,7 @@ namespace StandInRecorder
                     break;
             }
 
-            Report("setup auth " + command + " session " + client.Session + (rescode != 0 ? " refused: session " + (other ?? client).Session + " holds it" : "") +
-                (then != null ? ", taken from session " + other.Session : ""));
+            Report("setup auth " + command + " session " + client.Session + (rescode != 0 ? " refused" : "") + (then != null ? ", taken from session " + other.Session : ""));
         }
 
         void SendEvent(Client client, VNPE_EVENT_ID eventID)
