@@ -184,6 +184,7 @@ namespace TelvoDex
                                     pkt.BeginNode("ALARM", alarm);
                                     pkt.EndNode();
                                 }
+                                pkt.EndNode();
                             }
                         }
                         else

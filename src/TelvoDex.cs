@@ -2552,7 +2552,8 @@ namespace TelvoDex
 										break;
 									else
 									{
-										xmlHelper.BeginNode("ALLOWED_IP", ip);
+										xmlHelper.BeginNode("ALLOWED_IP");
+										xmlHelper.SetAttribute("allowed_ip", ip);
 										xmlHelper.EndNode();
 									}
 									k += 129;
@@ -2615,6 +2616,7 @@ namespace TelvoDex
 							foreach (VNP_BASE_UNIT alarm in alarmList)
 							{
 								xmlHelper.BeginNode("ALARM", alarm);
+								xmlHelper.EndNode();
 							}
 							xmlHelper.EndNode();
 						}
@@ -2685,12 +2687,11 @@ namespace TelvoDex
 								&& (item as VNP_EMAIL_CAMERA_ALARM).email_uid == camera1.uid);
 							foreach (VNP_BASE_UNIT alarm in alarmList)
 							{
-								xmlHelper.BeginNode("ALARM", camera1);
+								xmlHelper.BeginNode("ALARM", alarm);
 								xmlHelper.EndNode();
 							}
 							xmlHelper.EndNode();
 						}
-						xmlHelper = XMLHelperEx.ObjToXml(email, "EMAIL");
 					}
 					else
 						xmlHelper = XMLHelperEx.ObjToXml(obj, "EMAIL");
