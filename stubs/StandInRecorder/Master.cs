@@ -18,8 +18,9 @@ namespace StandInRecorder
     /// uid 0 adds it with a new uid, a known one takes the sent attributes; its sent children
     /// replace those of the same name and uid, or all of that name when they have no type
     /// (ACTIVATE_CAMERA, ALLOWED_IP, a group's CAMERA rights). The reply lists the objects as the
-    /// object list does; the event to every master session marks each changed object with
-    /// event_type (1 added, 2 deleted, 3 changed), which is what the host's cache follows.
+    /// object list does, with no event_type; the event to every master session, the sender's too,
+    /// marks each changed object with event_type (1 added, 2 deleted, 3 changed), so the host's
+    /// cache takes each change once, from the event.
     /// </summary>
     public partial class Recorder
     {
@@ -74,10 +75,7 @@ namespace StandInRecorder
             XElement reply;
             lock (_lock)
             {
-                if (request == null)
-                {
-                }
-                else if (command == VNPE_COMMAND_ID.CMD_DELETE_OBJECT)
+                if (request != null && command == VNPE_COMMAND_ID.CMD_DELETE_OBJECT)
                 {
                     XElement stored = Stored((string)request.Attribute("uid"), (string)request.Attribute("type"));
                     if (stored == null)
@@ -89,7 +87,7 @@ namespace StandInRecorder
                         changed.Add(stored);
                     }
                 }
-                else
+                else if (request != null)
                 {
                     IEnumerable<XElement> items = request.Attribute("type") != null ? new[] { request } : request.Elements().ToArray();
                     foreach (XElement item in items)
