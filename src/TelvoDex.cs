@@ -2549,7 +2549,8 @@ namespace TelvoDex
 										break;
 									else
 									{
-										xmlHelper.BeginNode("ALLOWED_IP", ip);
+										xmlHelper.BeginNode("ALLOWED_IP");
+										xmlHelper.SetAttribute("allowed_ip", ip);
 										xmlHelper.EndNode();
 									}
 									k += 129;
@@ -2612,6 +2613,7 @@ namespace TelvoDex
 							foreach (VNP_BASE_UNIT alarm in alarmList)
 							{
 								xmlHelper.BeginNode("ALARM", alarm);
+								xmlHelper.EndNode();
 							}
 							xmlHelper.EndNode();
 						}
@@ -2682,12 +2684,11 @@ namespace TelvoDex
 								&& (item as VNP_EMAIL_CAMERA_ALARM).email_uid == camera1.uid);
 							foreach (VNP_BASE_UNIT alarm in alarmList)
 							{
-								xmlHelper.BeginNode("ALARM", camera1);
+								xmlHelper.BeginNode("ALARM", alarm);
 								xmlHelper.EndNode();
 							}
 							xmlHelper.EndNode();
 						}
-						xmlHelper = XMLHelperEx.ObjToXml(email, "EMAIL");
 					}
 					else
 						xmlHelper = XMLHelperEx.ObjToXml(obj, "EMAIL");
