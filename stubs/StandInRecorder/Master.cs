@@ -37,6 +37,8 @@ namespace StandInRecorder
                         lock (_lock)
                             Reply(client, header, 0, Bytes(new XElement("OBJECT_LIST", _objects.Elements())));
                     }
+                    else
+                        OnMaintenance(client, header, body);
                     break;
                 case VNPE_COMMAND_ID.CMD_ADD_OBJECT:
                 case VNPE_COMMAND_ID.CMD_DELETE_OBJECT:

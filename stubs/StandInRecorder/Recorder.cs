@@ -161,10 +161,9 @@ namespace StandInRecorder
                 {
                     if (!OnCommon(client, header, body) && (master || !OnMediaCommand(client, header, body)))
                     {
-                        // The disk-information list is a CMD_GET_OBJECT sub-command: Maintenance.cs's.
-                        if (master && (header.command != (byte)VNPE_COMMAND_ID.CMD_GET_OBJECT || !OnMaintenance(client, header, body)))
+                        if (master)
                             OnMaster(client, header, body);
-                        else if (!master)
+                        else
                             OnStorage(client, header, body);
                     }
                 }
