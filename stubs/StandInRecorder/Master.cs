@@ -114,6 +114,10 @@ namespace StandInRecorder
                     .Select(camera => new XElement("CAMERA", camera.Attribute("uid"), new XAttribute("type", (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CAMERA))).ToList());
             }
 
+            // An NTP change is answered with the recorder's NTP settings, which the host reads first.
+            if (sub == VNPE_SUB_COMMAND_ID.CMD_SUB_SYSTEM_NTP)
+                reply = new XElement("OBJECT_LIST", reply.Descendants("NTP").ToList());
+
             Report("object " + command + " " + sub + " " + string.Join(", ", changed.Select(item => item.Name + " " + (string)item.Attribute("uid")))
                 + (rescode == 0 ? "" : " refused " + rescode));
             Reply(client, header, rescode, Bytes(reply));

@@ -80,6 +80,9 @@ namespace TelvoDex.Tests
                 session.Response(ResponseCode.ChangeObject_OK);
                 Assert.Equal(new uint[] { 102 }, dex.GetAllAuthCamera(Session.Group, 400));
 
+                dex.RequestChangeObject(Session.Group, dex.GetNtpServer(Session.Group), (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_SYSTEM_NTP);
+                Assert.IsType<VNP_NTP>(Objects(session.Response(ResponseCode.ChangeObject_OK).Data)[0]);
+
                 dex.RequestWindowsLogon(Session.Group, Struct(new VNP_SYSTEM_SETTING()));
                 session.Response(ResponseCode.WindowsLogon_OK);
             }
