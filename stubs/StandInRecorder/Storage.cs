@@ -1,3 +1,4 @@
+// Part of the stand-in recorder (not the recorder; see Recorder.cs): a plain stand-in that serves TelvoDex on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
