@@ -52,7 +52,7 @@ namespace StandInRecorder
 
             // CMD_DEVICE_CONNECT carries a VNP_DEVICE structure, CMD_CONFIG_IMPORT XML and a file.
             bool xml = body.Length > 0 && command != VNPE_COMMAND_ID.CMD_DEVICE_CONNECT && command != VNPE_COMMAND_ID.CMD_CONFIG_IMPORT;
-            XElement request = xml ? XElement.Parse(Encoding.UTF8.GetString(body).TrimEnd('\0')) : null;
+            XElement request = xml ? Parse(body) : null;
             int rescode = 0;
             XElement reply = null;
             byte[] data = null;
@@ -335,24 +335,12 @@ namespace StandInRecorder
                     break;
                 default:
                     if (other != null)
-                        then = () => SendEvent(other, VNPE_EVENT_ID.EVENT_RET_ABS_SETUP_AUTH);
+                        then = () => other.Send(EventPacket(VNPE_EVENT_ID.EVENT_RET_ABS_SETUP_AUTH, 0, null));
                     _setupAuth = client;
                     break;
             }
 
             Report("setup auth " + command + " session " + client.Session + (rescode != 0 ? " refused" : "") + (then != null ? ", taken from session " + other.Session : ""));
-        }
-
-        void SendEvent(Client client, VNPE_EVENT_ID eventID)
-        {
-            VNP_EVT_HEADER header = new VNP_EVT_HEADER()
-            {
-                majorversion = 2,
-                type = (byte)VNPE_RECV_TYPE.EVT_PACKET,
-                event_id = (byte)eventID,
-                headerCRC = 1
-            };
-            client.Send(new Packet<VNP_EVT_HEADER>(header).PacketStream);
         }
 
         #endregion

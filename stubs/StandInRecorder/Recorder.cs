@@ -330,9 +330,9 @@ namespace StandInRecorder
         }
 
         /// <summary>
-        /// Sends an event to every signed-in client of the master or of the storage session.
+        /// An event packet: its id, with sub and param in reserved1 and reserved2, and body.
         /// </summary>
-        internal void Broadcast(bool master, VNPE_EVENT_ID eventID, VNPE_SUB_COMMAND_ID sub, byte[] body, ushort param = 0)
+        internal static byte[] EventPacket(VNPE_EVENT_ID eventID, VNPE_SUB_COMMAND_ID sub, byte[] body, ushort param = 0)
         {
             body = body ?? new byte[0];
             VNP_EVT_HEADER header = new VNP_EVT_HEADER()
@@ -345,7 +345,15 @@ namespace StandInRecorder
                 headerCRC = 1,
                 length = (uint)body.Length
             };
-            byte[] packet = new Packet<VNP_EVT_HEADER, byte[]>(header, body).PacketStream;
+            return new Packet<VNP_EVT_HEADER, byte[]>(header, body).PacketStream;
+        }
+
+        /// <summary>
+        /// Sends an event to every signed-in client of the master or of the storage session.
+        /// </summary>
+        internal void Broadcast(bool master, VNPE_EVENT_ID eventID, VNPE_SUB_COMMAND_ID sub, byte[] body, ushort param = 0)
+        {
+            byte[] packet = EventPacket(eventID, sub, body, param);
 
             List<Client> clients;
             lock (_lock)

@@ -42,7 +42,7 @@ namespace StandInRecorder
                 return;
             }
 
-            XElement request = body.Length > 0 ? XElement.Parse(Encoding.UTF8.GetString(body).TrimEnd('\0')) : null;
+            XElement request = Parse(body);
             int rescode = 0;
             XElement reply = null;
             XElement announce = null;
@@ -429,9 +429,7 @@ namespace StandInRecorder
             }
 
             alarmOut.SetAttributeValue("event_status", (int)request.Attribute("event_status"));
-            XElement changed = new XElement(alarmOut);
-            changed.SetAttributeValue("event_type", (int)VNPE_EVENT_TYPE.EVENT_UPDATE_OBJECT);
-            announce = new XElement("OBJECT_LIST", changed);
+            announce = new XElement("OBJECT_LIST", Modified(alarmOut));
 
             Report("alarm out " + uid + " event_status " + (string)alarmOut.Attribute("event_status"));
             return new XElement("ALARM_OUT", new XAttribute("uid", uid), alarmOut.Attribute("event_status"));
