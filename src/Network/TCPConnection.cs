@@ -24,11 +24,13 @@ namespace TelvoDex.Network
         Queue<byte[]> _sendQueue = new Queue<byte[]>();
         AutoResetEvent _waiter = new AutoResetEvent(false);
         volatile bool _connected;
+        bool _closed;
 
         public override void Connect(string address, int port)
         {
             _buf = new byte[Marshal.SizeOf(typeof(VNP_HEADER))];
             _packet = null;
+            _closed = false;
             _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             try
@@ -59,8 +61,15 @@ namespace TelvoDex.Network
                 return;
             }
 
-            _connected = true;
-            _worker.RequestStart();
+            lock (_sendQueue)
+            {
+                // Closed while connecting: the connect goes no further.
+                if (_closed)
+                    return;
+
+                _connected = true;
+                _worker.RequestStart();
+            }
 
             _sendThread = new Thread(_worker.DoSend) { IsBackground = true };
             _receiveThread = new Thread(_worker.DoReceive) { IsBackground = true };
@@ -90,8 +99,16 @@ namespace TelvoDex.Network
         {
             lock (_sendQueue)
             {
-                if (!_connected)
+                if (_closed)
                     return false;
+
+                // A connect still pending ends here, and OnConnect goes no further.
+                _closed = true;
+                if (!_connected)
+                {
+                    _socket.Close();
+                    return false;
+                }
 
                 _connected = false;
             }

@@ -1,3 +1,5 @@
+using System.Linq;
+
 using TelvoDex.Enumerations;
 using TelvoDex.EventArgs;
 using TelvoDex.Structs;
@@ -51,8 +53,16 @@ namespace TelvoDex.Tests
         [Fact]
         public void ConnectingAgainWithTheSameIdKeepsTheGroupWorking()
         {
-            using (Session session = new Session())
+            using (Session session = new Session(signIn: false))
             {
+                // Disconnected, then replaced, while still connecting: neither stays signed in.
+                session.Connect("admin", "admin1234");
+                session.Dex.Disconnect(Session.Group);
+                session.Connect("admin", "admin1234");
+                session.Connect("admin", "admin1234");
+                session.Response(ResponseCode.Authenticate_OK);
+                session.Response(ResponseCode.MediaInfo_OK);
+
                 session.Connect("admin", "admin1234");
                 session.Report("master logout admin");
                 session.Response(ResponseCode.Authenticate_OK);
@@ -60,6 +70,12 @@ namespace TelvoDex.Tests
 
                 session.LoadObjects();
                 Assert.Equal(2, session.Dex.GetAllCameras(Session.Group).Count);
+
+                // Every master session that signed in ends once the last group disconnects.
+                session.Dex.Disconnect(Session.Group);
+                int logins = session.Reports.All().Count(line => line.StartsWith("master login"));
+                for (int i = 0; i < logins; i++)
+                    session.Report("master connection closed");
             }
         }
     }
