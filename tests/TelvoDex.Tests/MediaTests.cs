@@ -127,6 +127,7 @@ namespace TelvoDex.Tests
             using (Session session = new Session())
             {
                 session.LoadObjects();
+                session.Report("media channel for session");
 
                 session.Dex.RequestTalk(Session.Group, 101, true, 1);
                 session.Response(ResponseCode.Talk_OK);
