@@ -1279,7 +1279,7 @@ namespace TelvoDex
 					case XNSE_IV_EVENT.XNSE_RTYPE_BOOKMARK:
 						event_type = (uint)VNPE_VIDEO_RECORD_TYPE.VIDEO_RTYPE_BOOKMARK; break;
 					case XNSE_IV_EVENT.XNSE_RTYPE_IV_EVENT:
-						event_type = (uint)VNPE_VIDEO_RECORD_TYPE.VIDEO_RTYPE_EVENT; break;
+						event_type = (uint)VNPE_VIDEO_RECORD_TYPE.VIDEO_RTYPE_IV_EVENT; break;
 					case XNSE_IV_EVENT.XNSE_RTYPE_TRACKING:
 						event_type = (uint)VNPE_VIDEO_RECORD_TYPE.VIDEO_RTYPE_TRACKING; break;
 					case XNSE_IV_EVENT.XNSE_RTYPE_FACE_DECTION:
@@ -1351,7 +1351,7 @@ namespace TelvoDex
 		}
 
 		/// <summary>
-		/// Power PTZ sends x, y and zoom under the CMD_PTZ_PWR command.
+		/// Power PTZ sends the camera uid, x, y and zoom under the CMD_PTZ_PWR command.
 		/// </summary>
 		public void RequestPowerPTZ(int serverGroupID, uint cameraID, int x, int y, uint zoom)
 		{
@@ -1359,6 +1359,7 @@ namespace TelvoDex
 			if (serverGroup != null)
 			{
 				XMLHelper xmlHelper = new XMLHelper("PTZ_CONTROL");
+				xmlHelper.SetAttribute("uid", cameraID);
 				xmlHelper.SetAttribute("x", x);
 				xmlHelper.SetAttribute("y", y);
 				xmlHelper.SetAttribute("zoom", zoom);

@@ -282,13 +282,12 @@ namespace StandInRecorder
         #region PTZ
 
         /// <summary>
-        /// Moves, menu keys and power PTZ; the recorder passes them to the camera. Power PTZ
-        /// names no camera.
+        /// Moves, menu keys and power PTZ; the recorder passes them to the camera.
         /// </summary>
         XElement PtzMove(VNPE_COMMAND_ID command, XElement request, ref int rescode)
         {
             uint uid = RequestedUid(request);
-            if (command != VNPE_COMMAND_ID.CMD_PTZ_PWR && StorageCamera(uid) == null)
+            if (StorageCamera(uid) == null)
                 rescode = (int)VNP_RES_CODE.PASS_NF;
 
             Report("ptz " + command + " camera " + uid + " " + string.Join(" ", request.Attributes().Where(item => item.Name != "uid").Select(item => item.Name + " " + item.Value)) +

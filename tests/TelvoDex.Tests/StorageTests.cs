@@ -74,6 +74,7 @@ namespace TelvoDex.Tests
         [Theory]
         [InlineData((int)XNSE_IV_EVENT.XNSE_RTYPE_MOTION, 2u)]
         [InlineData(0x200, 3u)]
+        [InlineData((int)XNSE_IV_EVENT.XNSE_RTYPE_IV_EVENT, 3u)]
         public void EventSearchFindsOnlyRecordingsOfTheMappedEventType(int eventType, uint recordingID)
         {
             using (Session session = new Session())
@@ -121,6 +122,8 @@ namespace TelvoDex.Tests
                 session.Dex.RequestGetPtzPositionSpeedFocus(Session.Group, 102, 45);
                 Assert.Equal(9, ((VNP_PTZ_POS_FOCUS)session.Response(ResponseCode.Ptz_Get_Pos_Speed_Focus_Ok).Data).focus);
 
+                session.Dex.RequestPowerPTZ(Session.Group, 102, 10, 20, 3);
+                Assert.Equal(102u, ((VNP_PTZ_LIST)session.Response(ResponseCode.PowerPTZ_OK).Data).uid);
                 session.Dex.RequestPTZControl(Session.Group, 999, 1, 5);
                 session.Response(ResponseCode.PTZControl_Failed);
             }
