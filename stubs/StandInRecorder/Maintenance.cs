@@ -25,7 +25,7 @@ namespace StandInRecorder
     public partial class Recorder
     {
         // initialize_item bits of CMD_SYSTEM_INIT: InitLog empties the system log, InitConfig
-        // puts the configuration file back to the one made from the objects (needs a restart).
+        // resets the configuration (needs a restart).
         const int InitLog = 1;
         const int InitConfig = 2;
 
@@ -290,7 +290,6 @@ namespace StandInRecorder
             if ((items & InitConfig) != 0)
             {
                 reset.Add("configuration");
-                _config = Encoding.UTF8.GetBytes(_objects.ToString());
                 rescode = (int)VNPE_RESPONSE_CODE.RES_CONFIG_IMPORT_SUCESS_BUT_NEED_REBOOT;
             }
 
@@ -349,39 +348,43 @@ namespace StandInRecorder
 
         /// <summary>
         /// The CONFIG_EXPORT element (NVR oid, file name, file size) followed by the
-        /// configuration file the recorder holds.
+        /// configuration file: the recorder's objects as they are now.
         /// </summary>
         byte[] ConfigExport(XElement request)
         {
+            byte[] config = Encoding.UTF8.GetBytes(_objects.ToString());
             XElement head = new XElement("CONFIG_EXPORT",
                 new XAttribute("oid", (string)Objects((byte)VNPE_DEVICE_TYPE.VNP_OTYPE_NVR).First().Attribute("oid")),
                 request.Attribute("file_name"),
-                new XAttribute("file_size", _config.Length));
-            Report("config export " + (string)request.Attribute("file_name") + " " + _config.Length + " bytes");
-            return Bytes(head).Concat(_config).ToArray();
+                new XAttribute("file_size", config.Length));
+            Report("config export " + (string)request.Attribute("file_name") + " " + config.Length + " bytes");
+            return Bytes(head).Concat(config).ToArray();
         }
 
         /// <summary>
-        /// The file (the last file_size bytes) becomes the recorder's configuration when it is
-        /// XML; anything else is refused as an invalid file.
+        /// The file (the last file_size bytes) becomes the recorder's objects when it is their
+        /// OBJECTS element, as the export writes it; anything else is refused as an invalid file.
         /// </summary>
         XElement ConfigImport(byte[] body, ref int rescode)
         {
             XMLHelper request = new XMLHelper(body, 0, true);
             int size = request.GetAttribute("file_size").ToInt32();
             byte[] file = body.Skip(Math.Max(body.Length - size, 0)).ToArray();
-            bool valid = size > 0;
+            XElement objects = null;
             try
             {
-                XElement.Parse(Encoding.UTF8.GetString(file));
+                objects = XElement.Parse(Encoding.UTF8.GetString(file));
             }
             catch (XmlException)
             {
-                valid = false;
             }
 
+            bool valid = objects != null && objects.Name == "OBJECTS";
             if (valid)
-                _config = file;
+            {
+                _objects.ReplaceWith(objects);
+                _objects = objects;
+            }
             else
                 rescode = (int)VNPE_RESPONSE_CODE.RES_CONFIG_IMPORT_FAILED_INVALID_FILE;
 

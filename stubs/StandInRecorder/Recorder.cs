@@ -38,7 +38,6 @@ namespace StandInRecorder
         XElement _objects;
         XElement _recordings;
         XElement _logs;
-        byte[] _config;
         UdpClient _mediaUdp;
         UdpClient _searchUdp;
         uint _nextSession = 1;
@@ -53,7 +52,6 @@ namespace StandInRecorder
             Port = port;
             SearchPort = searchPort;
             UdpMedia = udpMedia;
-            _config = Encoding.UTF8.GetBytes(_objects.ToString());
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using TelvoDex.Enumerations;
 using TelvoDex.EventArgs;
 using TelvoDex.Structs;
@@ -111,14 +112,26 @@ namespace TelvoDex.Tests
             using (Session session = new Session())
             {
                 session.LoadObjects();
-                string path = Path.GetTempFileName();
-                File.WriteAllText(path, "<CONFIG name=\"test\" />");
+                session.Dex.RequestCreateObject(Session.Group, new VNP_DEVICE { type = 2, parent_p_uid = 9, parent_l_uid = 9 }, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_DEVICE);
+                uint uid = List(session.Response(ResponseCode.CreateObject_OK)).Single().uid;
 
+                // The export holds the new device; the file, changed, becomes the recorder's objects.
+                session.Dex.RequestConfigExport(Session.Group, 9, Encoding.UTF8.GetBytes("nvr.cfg"));
+                XElement file = XElement.Parse(Encoding.UTF8.GetString((byte[])session.Response(ResponseCode.ConfigExport_OK).Data));
+                file.Elements().Single(item => (uint?)item.Attribute("uid") == uid).SetAttributeValue("reconnect", 1);
+                string path = Path.GetTempFileName();
+                File.WriteAllText(path, file.ToString());
                 session.Dex.RequestConfigImport(Session.Group, 9, 1, Encoding.UTF8.GetBytes("nvr.cfg"), new FileStream(path, FileMode.Open));
                 Assert.Equal(9u, ((FileTransfer)session.Response(ResponseCode.ConfigImport_OK).Data).uid);
-                session.Dex.RequestConfigExport(Session.Group, 9, Encoding.UTF8.GetBytes("nvr.cfg"));
-                Assert.Equal("<CONFIG name=\"test\" />", Encoding.UTF8.GetString((byte[])session.Response(ResponseCode.ConfigExport_OK).Data));
+
+                // A file that is not the objects is refused and changes nothing.
+                File.WriteAllText(path, "<CONFIG name=\"test\" />");
+                session.Dex.RequestConfigImport(Session.Group, 9, 1, Encoding.UTF8.GetBytes("nvr.cfg"), new FileStream(path, FileMode.Open));
+                Assert.Equal(Description.InvalidFile, session.Response(ResponseCode.ConfigImport_Failed).Description);
                 File.Delete(path);
+
+                session.LoadObjects();
+                Assert.Equal(1, ((VNP_DEVICE)session.Dex.GetObject(Session.Group, uid)).reconnect);
             }
         }
 
