@@ -23,6 +23,10 @@ namespace StandInRecorder
     {
         const int PacketPayload = 1400;
 
+        // UDP datagrams leave this many milliseconds apart, paced as a network link would pace
+        // them, so that the frames of several streams do not overflow the receiver's buffer.
+        const int UdpPacingMs = 1;
+
         internal class OpenStream
         {
             public Client Owner;
@@ -185,9 +189,12 @@ namespace StandInRecorder
         /// </summary>
         void Stream()
         {
+            // Ticks keep to the 100 ms interval, however long the paced sending of one takes.
+            DateTime tick = DateTime.UtcNow;
             while (_running)
             {
-                Thread.Sleep(100);
+                tick = tick.AddMilliseconds(100);
+                Thread.Sleep(Math.Max((int)(tick - DateTime.UtcNow).TotalMilliseconds, 0));
 
                 List<OpenStream> streams;
                 lock (_lock)
@@ -266,7 +273,10 @@ namespace StandInRecorder
                 if (channel != null)
                     channel.Send(packet);
                 else if (endpoint != null)
+                {
                     _mediaUdp.Send(packet, packet.Length, endpoint);
+                    Thread.Sleep(UdpPacingMs);
+                }
             }
         }
 

@@ -70,10 +70,18 @@ namespace TelvoDex.Tests
                 session.Recorder.Command("reorder");
                 Log<System.Tuple<uint, VideoStream>> frames = Frames(session);
 
-                session.Dex.RequestMediaOpen(Session.Group, MediaID, 102, 0, Live, 0, 0, 0, 0, false, 0, 1);
+                // Both cameras at once, camera 102 (1080p) twice: each stream gets frames in a row.
+                session.Dex.RequestMediaOpen(Session.Group, MediaID, 101, 0, Live, 0, 0, 0, 0, false, 0, 1);
+                session.Dex.RequestMediaOpen(Session.Group, MediaID + 1, 102, 0, Live, 0, 0, 0, 0, false, 0, 2);
+                session.Dex.RequestMediaOpen(Session.Group, MediaID + 2, 102, 0, Live, 0, 0, 0, 0, false, 0, 3);
                 session.Report("media channel for session");
 
-                AssertGenerated(frames.Wait(item => true, "video frame").Item2, 1920, 1080);
+                // A stream's video and audio frames share the frame sequence, so video goes by 2.
+                System.Func<uint, VideoStream> inARow = id => frames.Wait(item => item.Item1 == id &&
+                    frames.All().Any(before => before.Item1 == id && before.Item2.FrameSequence + 2 == item.Item2.FrameSequence), "two frames in a row of stream " + id).Item2;
+                AssertGenerated(inARow(MediaID), 1280, 720);
+                AssertGenerated(inARow(MediaID + 1), 1920, 1080);
+                AssertGenerated(inARow(MediaID + 2), 1920, 1080);
             }
         }
 
