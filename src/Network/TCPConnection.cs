@@ -102,8 +102,9 @@ namespace TelvoDex.Network
                 if (_closed)
                     return false;
 
-                // A connect still pending ends here, and OnConnect goes no further.
                 _closed = true;
+
+                // A connect still pending ends here, and OnConnect goes no further.
                 if (!_connected)
                 {
                     _socket.Close();
