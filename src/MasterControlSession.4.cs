@@ -98,15 +98,15 @@ namespace TelvoDex
                 List<XMLHelper> camera_groups = xml.GetXmlsByNames("USER_GROUP");
 
                 VNP_RES_LOGIN loginInfo = new VNP_RES_LOGIN();
-                loginInfo.id = xml.GetAttribute("id");
-                loginInfo.func_permission = ObjectByteArrayConverter.ToInt32(xml.GetAttribute("func_permission"));
-                loginInfo.cur_time = ObjectByteArrayConverter.ToInt32(xml.GetAttribute("cur_time"));
-                loginInfo.timezone = ObjectByteArrayConverter.ToInt32(xml.GetAttribute("timezone"));
-                loginInfo.is_daylight = ObjectByteArrayConverter.ToByte(xml.GetAttribute("is_daylight"));
-                loginInfo.dataCRC = ObjectByteArrayConverter.ToUInt16(xml.GetAttribute("dataCRC"));
-                loginInfo.uid = ObjectByteArrayConverter.ToUInt32(xml.GetAttribute("uid"));
-                loginInfo.max_camera_count = ObjectByteArrayConverter.ToByte(xml.GetAttribute("max_camera_count"));
-                loginInfo.model_cap_count = ObjectByteArrayConverter.ToUInt16(xml.GetAttribute("model_cap_count"));
+                loginInfo.id = loginml.GetAttribute("id");
+                loginInfo.func_permission = ObjectByteArrayConverter.ToInt32(loginml.GetAttribute("func_permission"));
+                loginInfo.cur_time = ObjectByteArrayConverter.ToInt32(loginml.GetAttribute("cur_time"));
+                loginInfo.timezone = ObjectByteArrayConverter.ToInt32(loginml.GetAttribute("timezone"));
+                loginInfo.is_daylight = ObjectByteArrayConverter.ToByte(loginml.GetAttribute("is_daylight"));
+                loginInfo.dataCRC = ObjectByteArrayConverter.ToUInt16(loginml.GetAttribute("dataCRC"));
+                loginInfo.uid = ObjectByteArrayConverter.ToUInt32(loginml.GetAttribute("uid"));
+                loginInfo.max_camera_count = ObjectByteArrayConverter.ToByte(loginml.GetAttribute("max_camera_count"));
+                loginInfo.model_cap_count = ObjectByteArrayConverter.ToUInt16(loginml.GetAttribute("model_cap_count"));
 
                 foreach (XMLHelper mac in macs)
                     loginInfo.mac_addr_list.Add(mac.GetAttribute("mac_addr"));

@@ -245,7 +245,8 @@ namespace StandInRecorder
             client.SignedIn = true;
             Report((client.IsMaster ? "master" : "storage") + " login " + id + " session " + client.Session);
 
-            XElement reply = new XElement("RES_LOGIN",
+            // RES_LOGIN holds the login attributes; MAC, TIMEZONE and USER_GROUP follow it.
+            XElement reply = new XElement("LOGIN", new XElement("RES_LOGIN",
                 new XAttribute("id", id),
                 new XAttribute("uid", (string)user.Attribute("uid")),
                 new XAttribute("func_permission", (string)user.Attribute("func_permission") ?? "0"),
@@ -254,7 +255,7 @@ namespace StandInRecorder
                 new XAttribute("is_daylight", (string)_state.Attribute("is_daylight")),
                 new XAttribute("dataCRC", 0),
                 new XAttribute("max_camera_count", 64),
-                new XAttribute("model_cap_count", 0));
+                new XAttribute("model_cap_count", 0)));
 
             if (client.IsMaster)
             {
