@@ -492,9 +492,7 @@ namespace TelvoDex
                                 {
                                     RaidDriveGroupInfo raidDriveGroup = new RaidDriveGroupInfo();
                                     raidDriveGroup.m_nIndex = raid_disk_group.GetAttribute("index").ToInt32();
-                                    // The group's "status" attribute is what gets stored as the
-                                    // controller vendor value.
-                                    raidDriveGroup.m_nDeviceVendor = (RAID_CONTROLLER_VENDOR)raid_disk_group.GetAttribute("status").ToInt32();
+                                    raidDriveGroup.m_nStatus = raid_disk_group.GetAttribute("status").ToInt32();
 
                                     var physical_disks = raid_disk_group.GetXmlsByNames("PHYSICAL_DISK");
                                     foreach (var physical_disk in physical_disks)

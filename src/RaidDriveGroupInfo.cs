@@ -11,6 +11,7 @@ namespace TelvoDex
     {
         public int m_nIndex;
         public RAID_CONTROLLER_VENDOR m_nDeviceVendor;
+        public int m_nStatus;
         public List<PhysicalDiskInfo> m_lstPhysicalDisk = new List<PhysicalDiskInfo>();
         public List<VirtualDiskInfo> m_lstVirtualDisk = new List<VirtualDiskInfo>();
     }

@@ -340,7 +340,8 @@ namespace StandInRecorder
         ///   disk-full|disk-fail|disk-low &lt;disk&gt;  the disk (DISK_INFO disk_name) is full, fails
         ///                                     or has too little space: logged and sent
         ///   raid info|error|rebuild-failed [slot status]  the RAID state, with the physical disk
-        ///                                     in that slot given the status first
+        ///                                     in that slot given the status first (the disk
+        ///                                     group takes the highest status of its disks)
         /// </summary>
         string MasterCommand(string[] words)
         {
@@ -437,6 +438,7 @@ namespace StandInRecorder
                     if (disk == null)
                         return "raid: unknown slot " + words[2];
                     disk.SetAttributeValue("status", int.Parse(words[3]));
+                    disk.Parent.SetAttributeValue("status", disk.Parent.Elements("PHYSICAL_DISK").Max(item => (int)item.Attribute("status")));
                 }
                 raid = new XElement(raid);
             }

@@ -70,6 +70,7 @@ namespace TelvoDex.Tests
                 session.Recorder.Command("raid error 1 2");
                 RaidDriveGroupInfo group = ((List<RaidDriveGroupInfo>)session.Event(EventCode.RAIDStatusError).Data).Single();
                 Assert.Equal(new[] { 0, 2 }, group.m_lstPhysicalDisk.Select(disk => (int)disk.m_nStatus));
+                Assert.Equal(2, group.m_nStatus);
                 Assert.Equal(1500, group.m_lstVirtualDisk.Single().m_nFreeSpace);
                 session.Recorder.Command("raid info");
                 session.Event(EventCode.RAIDStatusInfo);
