@@ -73,7 +73,7 @@ namespace TelvoDex
                 // The body starts right after the fixed-size header, and its length is the stream
                 // length minus that header.
                 ParseList(ref list, ref vidInfos, packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), packet.PacketStreamLength - Marshal.SizeOf(typeof(VNP_CMD_HEADER)));
-                if (cmd.command_sub == VNP_AC_CODE.VN_AC_OBJECT_COPY)
+                if (cmd.command_sub == VNP_AC_CODE.VN_AC_OBJECT_COPY && list.Exists(obj => obj.type == (int)VNP_TYPE.VN_OBJ_BIZSTATION))
                 {
                     VNP_BASE_UNIT parent = list.Find(obj => obj.type == (int)VNP_TYPE.VN_OBJ_BIZSTATION);
                     // The Where query is evaluated lazily at AddRange or ToList. It reads only the
@@ -313,9 +313,10 @@ namespace TelvoDex
             List<VNP_BASE_UNIT> list = new List<VNP_BASE_UNIT>();
             List<VideoInfo> vidInfos = new List<VideoInfo>();
             ParseList(ref list, ref vidInfos, packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), packet.PacketStreamLength - Marshal.SizeOf(typeof(VNP_CMD_HEADER)));
-            // Every business station in the reply loses its camera permission entry.
+            // Every business station in the reply loses its camera permission entry once the delete
+            // succeeded.
             List<VNP_BASE_UNIT> parentList = list.FindAll(obj => obj.type == (int)VNP_TYPE.VN_OBJ_BIZSTATION);
-            if (parentList.Count > 0)
+            if (cmd.rescode == 0 && parentList.Count > 0)
             {
                 foreach (VNP_BASE_UNIT parent in parentList)
                 {
@@ -325,10 +326,9 @@ namespace TelvoDex
                     }
                 }
             }
-            // This and the station cleanup above run before rescode is checked, so they apply
-            // whether the delete succeeded or not.
+            // This and the station cleanup above apply only when the delete succeeded.
             List<VNP_BASE_UNIT> encoderCameraList = list.FindAll(obj => obj.type == (int)VNP_TYPE.VN_OBJ_CAMERA && obj.event_type == (uint)VNP_DEVICE.VNP_DT_IPCAMERA_ENCODER);
-            if (encoderCameraList.Count > 0)
+            if (cmd.rescode == 0 && encoderCameraList.Count > 0)
             {
                 foreach (VNP_BASE_UNIT camera in encoderCameraList)
                 {

@@ -21,7 +21,8 @@ namespace StandInRecorder
     /// (ACTIVATE_CAMERA, ALLOWED_IP, a group's CAMERA rights). The reply lists the objects as the
     /// object list does, with no event_type; the event to every master session, the sender's too,
     /// marks each changed object with event_type (1 added, 2 deleted, 3 changed), so the host's
-    /// cache takes each change once, from the event.
+    /// cache takes each change once, from the event. A user group that still has users is not
+    /// deleted: the refusal lists it as it is.
     /// </summary>
     public partial class Recorder
     {
@@ -76,6 +77,7 @@ namespace StandInRecorder
 
             XElement announce;
             XElement reply;
+            XElement refused = null;
             lock (_lock)
             {
                 if (request != null && command == VNPE_COMMAND_ID.CMD_DELETE_OBJECT)
@@ -83,6 +85,12 @@ namespace StandInRecorder
                     XElement stored = Stored((string)request.Attribute("uid"), (string)request.Attribute("type"));
                     if (stored == null)
                         rescode = ObjectNotExist;
+                    else if (Objects((byte)VNPE_DEVICE_TYPE.VNP_OTYPE_USER).Any(user => (string)user.Attribute("parent_l_uid") == (string)stored.Attribute("uid")))
+                    {
+                        // A user group that still has users is kept, with its camera rights.
+                        rescode = (int)VNP_RES_CODE.MORE_R_RA;
+                        refused = new XElement(stored);
+                    }
                     else
                     {
                         stored.Remove();
@@ -103,7 +111,7 @@ namespace StandInRecorder
                 announce = new XElement("OBJECT_LIST", changed.Select(item => new XElement(item)));
                 foreach (XElement item in changed)
                     item.DescendantsAndSelf().Attributes("event_type").Remove();
-                reply = new XElement("OBJECT_LIST", changed.Select(item => new XElement(item)));
+                reply = new XElement("OBJECT_LIST", changed.Select(item => new XElement(item)), refused);
             }
 
             // A user group's reply lists its cameras as camera objects: the host takes them as the

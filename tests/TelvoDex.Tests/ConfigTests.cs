@@ -47,6 +47,11 @@ namespace TelvoDex.Tests
                 session.Response(ResponseCode.DeleteObject_OK);
                 session.Event(EventCode.ObjectEvent);
                 Assert.Equal(100u, dex.GetAllDevices(Session.Group).Single().uid);
+
+                // A user group that still has users is not deleted, and keeps its camera rights.
+                dex.RequestDeleteObject(Session.Group, dex.GetObject(Session.Group, 400), (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_USERGROUP);
+                Assert.Equal(Description.CameraAuthority, session.Response(ResponseCode.DeleteObject_Failed).Description);
+                Assert.Equal(new uint[] { 101, 102 }, dex.GetAllAuthCamera(Session.Group, 400));
             }
         }
 
@@ -79,6 +84,9 @@ namespace TelvoDex.Tests
                 dex.RequestChangeUserGroup(Session.Group, (VNP_USER)dex.GetObject(Session.Group, 400), new List<uint> { 102 });
                 session.Response(ResponseCode.ChangeObject_OK);
                 Assert.Equal(new uint[] { 102 }, dex.GetAllAuthCamera(Session.Group, 400));
+                // A group that is no longer there: the refusal names no group.
+                dex.RequestChangeUserGroup(Session.Group, new VNP_USER { uid = 499, type = 34 }, new List<uint> { 101 });
+                Assert.Equal(Description.ObjectNotExist, session.Response(ResponseCode.ChangeObject_Failed).Description);
 
                 dex.RequestChangeObject(Session.Group, dex.GetNtpServer(Session.Group), (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_SYSTEM_NTP);
                 Assert.IsType<VNP_NTP>(Objects(session.Response(ResponseCode.ChangeObject_OK).Data)[0]);
