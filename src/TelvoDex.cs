@@ -280,7 +280,7 @@ namespace TelvoDex
 
 		/// <summary>
 		/// serverID is expected to name an NVR object; its uid and type go into the request for
-		/// that recorder's disk allocation.
+		/// that recorder's disk allocation. Any other ID sends nothing.
 		/// </summary>
 		public void RequestDiskInfoList(int serverGroupID, uint serverID)
 		{
@@ -291,6 +291,8 @@ namespace TelvoDex
 			// GetObject returns null for an unknown group or ID, and the as cast gives null for a
 			// non-NVR object.
 			VNP_NVR nvr = GetObject(serverGroupID, serverID) as VNP_NVR;
+			if (nvr == null)
+				return;
 			XMLHelper xmlHelper = new XMLHelper("RequestDiskInfoList");
 			xmlHelper.SetAttribute("uid", nvr.uid);
 			xmlHelper.SetAttribute("type", nvr.type);
@@ -310,6 +312,8 @@ namespace TelvoDex
 				return;
 
 			VNP_NVR nvr = GetObject(serverGroupID, serverID) as VNP_NVR;
+			if (nvr == null)
+				return;
 			XMLHelper xmlHelper = new XMLHelper("RequestSystemInformation");
 			xmlHelper.SetAttribute("uid", nvr.uid);
 			xmlHelper.SetAttribute("type", nvr.type);
@@ -519,7 +523,8 @@ namespace TelvoDex
 		public void RequestCreateObject<T>(int serverGroupID, T obj, byte subType)
 		{
 			// Creates an object of any supported kind: GetXMLHelper picks the XML layout from
-			// subType, and the same byte is then used as the master sub-command.
+			// subType, and the same byte is then used as the master sub-command. Nothing is sent
+			// when no layout fits.
 			ServerGroup serverGroup = _serverGroupList.Find(item => item.ServerGroupID == serverGroupID);
 			if (serverGroup == null) 
 				return;
@@ -527,6 +532,8 @@ namespace TelvoDex
 			// obj can be a single object or, for some subtypes, a flat list that GetXMLHelper
 			// groups into parent and child nodes.
 			XMLHelper xmlHelper = GetXMLHelper(serverGroup, obj, subType);
+			if (xmlHelper == null)
+				return;
 			byte[] xmlArray = xmlHelper.XmlToArray();
 			serverGroup.RequestMaster(VNPE_COMMAND_ID.CMD_ADD_OBJECT, (VNPE_SUB_COMMAND_ID)subType, xmlArray, Seq.Increment());
 		}
@@ -893,7 +900,8 @@ namespace TelvoDex
 
 		/// <summary>
 		/// Opens a stream for one camera and registers it under a new media session ID before
-		/// asking the storage server to start it. Returns 0 when the group or camera is unknown, -2
+		/// asking the storage server to start it. Returns 0 when the group or camera is unknown or
+		/// mediaType is not live, search or backup, -2
 		/// when mediaType is 1 and the caller's media ID already has a stream, and -1 once the
 		/// request is sent; for other types an existing stream with the same media ID is closed and
 		/// replaced.
@@ -910,6 +918,8 @@ namespace TelvoDex
 
 			// The session ID is allocated before taking the lock on MediaList.
 			uint mediaSessionID = GetMediaSessionID(serverGroup, (VNP_MREQ_MTYPE)mediaType);
+			if (mediaSessionID == 0)
+				return 0;
 
 			// The lock keeps the duplicate check and the insert below together with respect to
 			// close and disconnect.

@@ -32,6 +32,8 @@ namespace TelvoDex.Tests
                 TelvoDex dex = session.Dex;
                 session.LoadObjects();
 
+                // No layout for a recorder under a settings sub-command: nothing is sent.
+                dex.RequestCreateObject(Session.Group, dex.GetNVR(Session.Group), (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_NVR_RECORD);
                 dex.RequestCreateObject(Session.Group, new VNP_DEVICE { type = 2, parent_p_uid = 9, parent_l_uid = 9 }, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_DEVICE);
                 VNP_DEVICE device = (VNP_DEVICE)Objects(session.Response(ResponseCode.CreateObject_OK).Data).Single();
                 session.Event(EventCode.ObjectEvent);

@@ -69,6 +69,9 @@ namespace TelvoDex.Tests
                 session.LoadObjects();
                 TelvoDex dex = session.Dex;
 
+                // An ID that names no recorder sends nothing.
+                dex.RequestDiskInfoList(Session.Group, 101);
+                dex.RequestSystemInformation(Session.Group, 999, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_OBJECT_ALL);
                 dex.RequestDiskInfoList(Session.Group, 9);
                 Assert.Equal("A", Text(List(session.Response(ResponseCode.DiskInfoList_OK)).OfType<VNP_DISK_INFO>().Single().disk_name));
                 dex.RequestSystemInformation(Session.Group, 9, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_OBJECT_ALL);

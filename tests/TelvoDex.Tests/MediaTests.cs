@@ -44,6 +44,7 @@ namespace TelvoDex.Tests
                 session.Dex.Audio += (mediaID, stream) => { audio.Add(mediaID); return 0; };
 
                 Assert.Equal(0, session.Dex.RequestMediaOpen(Session.Group, MediaID, 999, 0, Live, 0, 0, 0, 0, false, 0, 1));
+                Assert.Equal(0, session.Dex.RequestMediaOpen(Session.Group, MediaID, 101, 0, 4, 0, 0, 0, 0, false, 0, 1));
                 Assert.Equal(-1, session.Dex.RequestMediaOpen(Session.Group, MediaID, 101, 0, Live, 0, 0, 0, 0, false, 0, 2));
                 Assert.Equal(101u, ((MediaItem)session.Response(ResponseCode.MediaOpen_OK).Data).uid);
                 Assert.Equal(-2, session.Dex.RequestMediaOpen(Session.Group, MediaID, 102, 0, Live, 0, 0, 0, 0, false, 0, 3));
