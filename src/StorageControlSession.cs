@@ -984,7 +984,7 @@ namespace TelvoDex
         {
             VNP_CMD_HEADER packetHeader = packet.PacketHeader;
             
-            byte[] data = new byte[Marshal.SizeOf(typeof(VNP_SW_UPGRADE))];
+            byte[] data = new byte[packetHeader.length];
             Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), data, 0, data.Length);
             XMLHelper helper = new XMLHelper(data, 0);
             

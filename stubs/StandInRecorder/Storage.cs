@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml.Linq;
 
@@ -529,7 +528,7 @@ namespace StandInRecorder
         /// <summary>
         /// The image follows the SW_UPGRADE XML. The recorder reads it in quarters, answering
         /// SW_UPGRADE_IN_PROGRESS with the share read after each of the first three, then
-        /// success. Replies are padded with NULs to the VNP_SW_UPGRADE size the client copies.
+        /// success.
         /// </summary>
         void FirmwareUpgrade(Client client, VNP_CMD_HEADER header, byte[] body)
         {
@@ -565,9 +564,7 @@ namespace StandInRecorder
 
         void FirmwareReply(Client client, VNP_CMD_HEADER header, int rescode, uint uid, uint progress)
         {
-            byte[] body = Bytes(new XElement("SW_UPGRADE", new XAttribute("uid", uid), new XAttribute("progress", progress)));
-            Array.Resize(ref body, Math.Max(body.Length, Marshal.SizeOf(typeof(VNP_SW_UPGRADE))));
-            Reply(client, header, rescode, body);
+            Reply(client, header, rescode, Bytes(new XElement("SW_UPGRADE", new XAttribute("uid", uid), new XAttribute("progress", progress))));
         }
 
         #endregion
