@@ -17,18 +17,21 @@ namespace TelvoDex
         /// </summary>
         private void UpdateObjectList(List<VNP_BASE_UNIT> objList, List<VideoInfo> videoInfoList, byte subType)
         {
-            // This pass runs before any lock is taken and before the switch, so incoming cameras
-            // keep the current_disk of the local entry they will replace, whatever subType is.
-            foreach (VNP_BASE_UNIT unit in objList)
+            // This pass runs under its own lock before the switch, so incoming cameras keep the
+            // current_disk of the local entry they will replace, whatever subType is.
+            lock (_thisLock)
             {
-                if (unit.type == (byte)ObjectTypeID.OBJTYPE_CAMERA)
+                foreach (VNP_BASE_UNIT unit in objList)
                 {
-                    // A negative index means the camera is not in the local copy yet, so the
-                    // incoming unit keeps its own current_disk.
-                    int idx = this.GetObjectIndex(unit.uid, unit.type, unit.sub_type);
-                    if (idx >= 0)
+                    if (unit.type == (byte)ObjectTypeID.OBJTYPE_CAMERA)
                     {
-                        (unit as VNP_CAMERA).current_disk = (_objList[idx] as VNP_CAMERA).current_disk;
+                        // A negative index means the camera is not in the local copy yet, so the
+                        // incoming unit keeps its own current_disk.
+                        int idx = this.GetObjectIndex(unit.uid, unit.type, unit.sub_type);
+                        if (idx >= 0)
+                        {
+                            (unit as VNP_CAMERA).current_disk = (_objList[idx] as VNP_CAMERA).current_disk;
+                        }
                     }
                 }
             }
@@ -172,10 +175,14 @@ namespace TelvoDex
                         {
                             if (email.event_type == (byte)VNPE_EVENT_TYPE.EVENT_ADD_OBJECT)
                             {
-                                // Adding an e-mail entry adds only the entry itself; its camera,
-                                // channel and recipient entries from the batch are not copied
-                                // here.
+                                // The entry comes with its camera, channel and recipient entries
+                                // from the batch, gathered as the update below gathers them.
                                 _objList.Add(email);
+                                foreach (VNP_BASE_UNIT camera in objList.FindAll(obj => obj.uid == email.uid && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA))
+                                {
+                                    _objList.AddRange(objList.FindAll(obj => obj.parent_l_uid == (camera as VNP_EMAIL_CAMERA).camera_uid && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA_CHANNEL));
+                                }
+                                _objList.AddRange(objList.FindAll(obj => obj.parent_l_uid == email.uid && (obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_MONITORING_ADMINISTRATOR || obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_MONITORING_USER) || (obj.uid == email.uid && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA)));
                             }
                             else if (email.event_type == (byte)VNPE_EVENT_TYPE.EVENT_DELETE_OBJECT)
                             {
@@ -210,10 +217,10 @@ namespace TelvoDex
 
                                     foreach (uint cameraID in cameraIDs)
                                     {
-                                        // Channel entries are matched by camera_uid only, so
-                                        // channel entries of the same camera held under another
-                                        // e-mail are removed as well.
-                                        _objList.RemoveAll(obj => obj.parent_l_uid == cameraID && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA_CHANNEL);
+                                        // Channel entries are matched by camera_uid and by the
+                                        // e-mail they belong to, so those of the same camera held
+                                        // under another e-mail stay.
+                                        _objList.RemoveAll(obj => obj.parent_l_uid == cameraID && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA_CHANNEL && (obj as VNP_EMAIL_CAMERA_ALARM).email_uid == email.uid);
                                     }
 
                                     // This removes recipient entries (parent_l_uid equals the
@@ -255,7 +262,7 @@ namespace TelvoDex
 
                                     foreach (uint cameraID in cameraIDs)
                                     {
-                                        _objList.RemoveAll(obj => obj.parent_l_uid == cameraID && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA_CHANNEL);
+                                        _objList.RemoveAll(obj => obj.parent_l_uid == cameraID && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA_CHANNEL && (obj as VNP_EMAIL_CAMERA_ALARM).email_uid == email.uid);
                                     }
 
                                     _objList.RemoveAll(obj => obj.parent_l_uid == email.uid && (obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_MONITORING_ADMINISTRATOR || obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_MONITORING_USER) || (obj.uid == email.uid && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA));
