@@ -30,7 +30,7 @@ namespace TelvoDex.Network
         public UDPConnection()
         {
             // The worker thread starts at construction, before Connect, and runs until a
-            // Disconnect overload stops and joins it.
+            // Disconnect overload stops and joins it; a later Connect starts it again.
             _thread = new Thread(_worker.DoWork);
             _thread.Start(this);
         }
@@ -40,6 +40,13 @@ namespace TelvoDex.Network
             _buf = new byte[8192];
             _packet = null;
             _connected = true;
+
+            if (!_thread.IsAlive)
+            {
+                _worker.RequestStart();
+                _thread = new Thread(_worker.DoWork);
+                _thread.Start(this);
+            }
 
             _receiver = new IPEndPoint(IPAddress.Parse(address), port);
             _socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
