@@ -73,9 +73,9 @@ namespace TelvoDex
                 // The body starts right after the fixed-size header, and its length is the stream
                 // length minus that header.
                 ParseList(ref list, ref vidInfos, packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), packet.PacketStreamLength - Marshal.SizeOf(typeof(VNP_CMD_HEADER)));
-                if (cmd.command_sub == VNP_AC_CODE.VN_AC_OBJECT_COPY && list.Exists(obj => obj.type == (int)VNP_TYPE.VN_OBJ_BIZSTATION))
+                VNP_BASE_UNIT parent = list.Find(obj => obj.type == (int)VNP_TYPE.VN_OBJ_BIZSTATION);
+                if (cmd.command_sub == VNP_AC_CODE.VN_AC_OBJECT_COPY && parent != null)
                 {
-                    VNP_BASE_UNIT parent = list.Find(obj => obj.type == (int)VNP_TYPE.VN_OBJ_BIZSTATION);
                     // The Where query is evaluated lazily at AddRange or ToList. It reads only the
                     // local list, which does not change in between.
                     IEnumerable<uint> childs = list.Where(obj => obj.type == (int)VNP_TYPE.VN_OBJ_DEVICE).Select(obj => obj.uid);

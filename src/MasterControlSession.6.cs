@@ -28,9 +28,9 @@ namespace TelvoDex
             ParseList(ref recvObjList, ref recvChangLogs, packet.PacketStream, 
                 Marshal.SizeOf(typeof(VNP_CMD_HEADER)), packet.PacketStreamLength - Marshal.SizeOf(typeof(VNP_CMD_HEADER)));
 
-            if (header.command_sub == 10 && recvObjList.Exists(obj => obj.type == (uint)ITEM_TYPE.DEVICE_INFORMATION))
+            var devInfo = recvObjList.Find(obj => obj.type == (uint)ITEM_TYPE.DEVICE_INFORMATION);
+            if (header.command_sub == 10 && devInfo != null)
             {
-                var devInfo = recvObjList.Find(obj => obj.type == (uint)ITEM_TYPE.DEVICE_INFORMATION);
                 var videoInfo = recvObjList.Where(obj => obj.type == (uint)ITEM_TYPE.CAMERA).Select(obj => obj.uid);
 
                 if(authCamera.ContainsKey(devInfo.uid))
