@@ -104,12 +104,15 @@ namespace TelvoDex
                        obj.type == (uint)ITEM_TYPE.LAN || obj.type == (uint)ITEM_TYPE.PPPOE)
                     {
                         FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.NotConnected, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                        return;
                     }
                     else if (obj.type == (uint)ITEM_TYPE.DDNS)
                     {
                         FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DDNSConnectionRefused, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
+                        return;
                     }
                 }
+                FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 515)
             {
