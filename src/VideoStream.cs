@@ -86,8 +86,10 @@ namespace TelvoDex
 	                    {
 	                        var head = pkt.PacketHeader;
 	                        var stream = pkt.PacketStream;
-	                        Array.Copy(stream, headerSize, _frame, _frameIndex, head.length);
-	                        _frameIndex += (int)head.length;
+	                        // Payload beyond the announced frame size is not copied.
+	                        int count = Math.Min((int)head.length, _frame.Length - _frameIndex);
+	                        Array.Copy(stream, headerSize, _frame, _frameIndex, count);
+	                        _frameIndex += count;
 	                    }
 	                }
 	                else //if the packet lengths are 0
