@@ -31,8 +31,8 @@ namespace TelvoDex
 	{
 		/// <summary>
 		/// Open streams keyed by media session ID, not by the caller's media ID; the capacity of
-		/// 200 only presizes the table. Open, close and disconnect lock this dictionary, and the
-		/// other readers work on a ToList snapshot of its values.
+		/// 200 only presizes the table. Open, close, disconnect and the frame and response handlers
+		/// lock this dictionary, and the other readers work on a ToList snapshot of its values.
 		/// </summary>
 		private Dictionary<uint, MediaTile> MediaList = new Dictionary<uint, MediaTile>(200);
 		/// <summary>
@@ -178,14 +178,17 @@ namespace TelvoDex
 						// A multicast ID of 0 means a unicast stream that needs no mapping. The
 						// session must still be in MediaList, since a response can name a session
 						// that was closed before it arrived.
-						if (mediaItem._multicastMediaID != 0 && MediaList.ContainsKey(mediaItem._mediaID))
+						lock (MediaList)
 						{
-							// Example: session 0x00030005 reporting multicast ID 0x0012 gets
-							// 0x0012 on its tile.
-							MediaList[mediaItem._mediaID].multicastMediaID = mediaItem._multicastMediaID;
-							// Continuing the example, MulticastMediaList[0x0012] becomes
-							// 0x00030005, which OnVideo then uses to find the tile.
-							MulticastMediaList[mediaItem._multicastMediaID] = mediaItem._mediaID;
+							if (mediaItem._multicastMediaID != 0 && MediaList.ContainsKey(mediaItem._mediaID))
+							{
+								// Example: session 0x00030005 reporting multicast ID 0x0012 gets
+								// 0x0012 on its tile.
+								MediaList[mediaItem._mediaID].multicastMediaID = mediaItem._multicastMediaID;
+								// Continuing the example, MulticastMediaList[0x0012] becomes
+								// 0x00030005, which OnVideo then uses to find the tile.
+								MulticastMediaList[mediaItem._multicastMediaID] = mediaItem._mediaID;
+							}
 						}
 					}
 					break;
@@ -214,15 +217,20 @@ namespace TelvoDex
 					{
 						// Frames for a session no longer in MediaList are dropped without a
 						// message.
-						if (MediaList.ContainsKey(videoStream.MediaSessionID))
-							Video(MediaList[videoStream.MediaSessionID].mediaID, videoStream);
+						MediaTile tile;
+						lock (MediaList)
+							MediaList.TryGetValue(videoStream.MediaSessionID, out tile);
+						if (tile != null)
+							Video(tile.mediaID, videoStream);
                     }
 					else
 					{
 						// An unknown multicast ID throws KeyNotFoundException here, which the
 						// catch below logs; the frame is then dropped.
-						uint meidaID = MulticastMediaList[videoStream.MediaSessionID];
-						Video(MediaList[meidaID].mediaID, videoStream);
+						MediaTile tile;
+						lock (MediaList)
+							tile = MediaList[MulticastMediaList[videoStream.MediaSessionID]];
+						Video(tile.mediaID, videoStream);
 					}
 				}
 				catch (Exception ex)
@@ -251,8 +259,11 @@ namespace TelvoDex
 				{
 					// Frames whose session is not in MediaList are dropped; handler exceptions are
 					// logged below like video.
-					if (MediaList.ContainsKey(audioStream.MediaSessionID))
-						Audio(MediaList[audioStream.MediaSessionID].mediaID, audioStream);
+					MediaTile tile;
+					lock (MediaList)
+						MediaList.TryGetValue(audioStream.MediaSessionID, out tile);
+					if (tile != null)
+						Audio(tile.mediaID, audioStream);
 				}
 				catch (Exception ex)
 				{
