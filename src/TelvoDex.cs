@@ -395,18 +395,24 @@ namespace TelvoDex
 		public void RequestConfigImport(int serverGroupID, uint objectID, uint items, byte[] filePath, FileStream stream)
 		{
 			// Sends a configuration file to an NVR. An unknown group, an unknown object ID or any
-			// object type other than NVR returns before the stream is read or closed.
+			// object type other than NVR closes the stream unread and sends nothing.
 			ServerGroup serverGroup = _serverGroupList.Find(item => item.ServerGroupID == serverGroupID);
 			if (serverGroup != null)
 			{
 				VNP_BASE_UNIT obj = GetObject(serverGroupID, objectID);
 				if (obj == null)
+				{
+					stream.Close();
 					return;
+				}
 
 				// The object's type byte is cast to the device-type enum for the check.
 				VNPE_DEVICE_TYPE device_type = (VNPE_DEVICE_TYPE)obj.type;
 				if (device_type != VNPE_DEVICE_TYPE.VNP_OTYPE_NVR)
+				{
+					stream.Close();
 					return;
+				}
 
 				Stream _stream = stream;
 				XMLHelper xmlHelper = new XMLHelper("RequestConfigImport");
@@ -428,14 +434,23 @@ namespace TelvoDex
 
 				// The whole file is read into memory in one buffer.
 				byte[] data = new byte[_stream.Length];
-				_stream.Read(data, 0, data.Length);
-				// The stream is closed here, so the caller must not use it after this call.
-				_stream.Close();
+				try
+				{
+					_stream.Read(data, 0, data.Length);
+				}
+				finally
+				{
+					// The stream is closed here, even when the read fails, so the caller must not
+					// use it after this call.
+					_stream.Close();
+				}
 
 				// The file bytes travel as a separate data block after the XML header.
 				serverGroup.RequestMaster(VNPE_COMMAND_ID.CMD_CONFIG_IMPORT, VNPE_SUB_COMMAND_ID.CMD_SUB_NVR,
 					xmlArray, data, Seq.Increment());
 			}
+			else
+				stream.Close();
 		}
 
 		/// <summary>
