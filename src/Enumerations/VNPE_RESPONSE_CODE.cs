@@ -22,7 +22,8 @@ namespace TelvoDex.Enumerations
         GET_SNMP_SUCCESS = 0,
 
         // Failures; a code that raises the same Description as a numeric code in
-        // MasterControlSession.6.cs/.7.cs has that number.
+        // MasterControlSession.ChangeResults.cs and MasterControlSession.BackupDeviceResults.cs
+        // has that number.
         RES_NOTCONNECT = 513,
         RES_GETUSER_SETUP_AUTH_NOT_AUTHORIZATION = 1029,
         RES_LOGIN_INVAILID_ID = 4353,

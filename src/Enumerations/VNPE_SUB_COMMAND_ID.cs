@@ -8,7 +8,7 @@ namespace TelvoDex.Enumerations
     public enum VNPE_SUB_COMMAND_ID
     {
         // 0 is "no sub-command". 25 and 28 are left unnamed: a 4624 reply to them fires
-        // nothing (MasterControlSession.6.cs).
+        // nothing (MasterControlSession.ChangeResults.cs).
         CMD_SUB_NVR = 1,
         CMD_SUB_DEVICE = 2,
         CMD_SUB_CAMERA = 3,

@@ -2,7 +2,8 @@ namespace TelvoDex.Enumerations
 {
     /// <summary>
     /// Failure codes of create and delete replies; each has the number of the literal code that
-    /// raises the same Description in MasterControlSession.6.cs/.7.cs.
+    /// raises the same Description in MasterControlSession.ChangeResults.cs and
+    /// MasterControlSession.BackupDeviceResults.cs.
     /// </summary>
     public enum VNP_RES_CODE
     {
