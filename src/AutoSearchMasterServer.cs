@@ -12,7 +12,7 @@ namespace TelvoDex
 {
     /// <summary>
     /// Searches the network for master servers. DoWork starts a background thread that waits for
-    /// SerchMasterServer; each search sends one probe over UDP to the address and port in the
+    /// SearchMasterServer; each search sends one probe over UDP to the address and port in the
     /// host's appSettings (MasterServerSearchAddress, MasterServerSearchPort), raises every answer
     /// as Event with the server's address, ports and name, and ends after the given seconds.
     /// </summary>
@@ -30,7 +30,7 @@ namespace TelvoDex
             thread.Start();
         }
 
-        public void SerchMasterServer(int duration)
+        public void SearchMasterServer(int duration)
         {
             _duration = duration;
             _request.Set();

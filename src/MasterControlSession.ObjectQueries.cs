@@ -14,38 +14,37 @@ namespace TelvoDex
                 // ToList runs inside the lock, so the lazy Where is enumerated and copied while
                 // the lock is held; returning the bare query would enumerate later, unlocked.
                 return _objList.Where(
-                        obj => (obj.type == 65 || 
-                        obj.type == 1 || 
-                        obj.type == 2 || 
-                        obj.type == 3)).ToList();
+                        obj => (obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_NIW || 
+                        obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_DVR || 
+                        obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_ENCODER || 
+                        obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_IPDOME)).ToList();
             }
         }        
 
         public List<VNP_BASE_UNIT> GetAllCameras()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 4);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CAMERA);
         }
 
         public List<VNP_BASE_UNIT> GetAllCameras(uint deviceID)  // device/uid
         {
-            return _objList.Where(obj => obj.parent_p_uid == deviceID && obj.type == 4).ToList();
+            return _objList.Where(obj => obj.parent_p_uid == deviceID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CAMERA).ToList();
         }  
 
         public List<VNP_BASE_UNIT> GetAllVideos(uint cameraID)  // camera/uid
         {
-            return _objList.FindAll(obj => obj.parent_p_uid == cameraID && obj.type == 6);
+            return _objList.FindAll(obj => obj.parent_p_uid == cameraID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CHANNEL);
         }
 
         public VNP_BASE_UNIT GetNtpServer()
         {
             // Returns the first match only, or null when no such object is loaded.
-            return _objList.Find(obj => obj.type == 66);
+            return _objList.Find(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_NTP);
         }
 
         public List<VNP_BASE_UNIT> GetAllAlarmIns(uint deviceID) //device/uid
         {
-            List<VNP_BASE_UNIT> alarmList = _objList.FindAll(obj => obj.parent_p_uid == deviceID && obj.type == 5);
-            return alarmList;
+            return _objList.FindAll(obj => obj.parent_p_uid == deviceID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_ALARM_IN);
         }
 
         public List<uint> GetAllAuthCamera(uint userGroupUID)
@@ -74,7 +73,7 @@ namespace TelvoDex
             List<VNP_BASE_UNIT> alarmList = new List<VNP_BASE_UNIT>();
             foreach (VNP_BASE_UNIT cameraAlarm in cameraAlarmList)
             {
-                alarmList.AddRange(_objList.FindAll(obj => obj.uid == cameraAlarm.uid && obj.type == 5));
+                alarmList.AddRange(_objList.FindAll(obj => obj.uid == cameraAlarm.uid && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_ALARM_IN));
             }
             return alarmList;
         }
@@ -104,7 +103,7 @@ namespace TelvoDex
             {
                 if (cameraAlarm.email_uid == emailID)
                 {
-                    alarmList.AddRange(_objList.FindAll(obj => obj.uid == cameraAlarm.uid && obj.type == 5));
+                    alarmList.AddRange(_objList.FindAll(obj => obj.uid == cameraAlarm.uid && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_ALARM_IN));
                 }
             }
             return alarmList;
@@ -112,94 +111,91 @@ namespace TelvoDex
 
         public List<VNP_BASE_UNIT> GetAllAlarmOuts()  // uid
         {
-            List<VNP_BASE_UNIT> alarmList = _objList.FindAll(obj => obj.type == 18);
-            return alarmList;
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_ALARM_OUT);
         }
 
         public List<VNP_BASE_UNIT> GetAllLayouts()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 8);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_LAYOUT);
         }
 
         public List<VNP_BASE_UNIT> GetAllSchedules()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 17);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_SCHEDULE);
         }
 
         public List<VNP_BASE_UNIT> GetAllScheduleLines(uint scheduleID)  // scheduleID
         {
             // Lines are matched on their own uid, not a parent field, so every line of a schedule
             // carries the schedule's uid.
-            return _objList.FindAll(obj => obj.uid == scheduleID && obj.type == 44);
+            return _objList.FindAll(obj => obj.uid == scheduleID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_SCHEDULE_LINE);
         }
 
         public List<VNP_BASE_UNIT> GetAllScheduleRemoteBackupLines(uint scheduleID) // backupScheduleID
         {
             // Matched on uid the same way as schedule lines.
-            return _objList.FindAll(obj => obj.uid == scheduleID && obj.type == 62);
+            return _objList.FindAll(obj => obj.uid == scheduleID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_SCHEDULE_REMOTE_BACKUP_LINE);
         }
 
         public List<VNP_BASE_UNIT> GetAllHolidays()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 38);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_HOLIDAY);
         }
 
         public List<VNP_BASE_UNIT> GetAllEmails()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 45);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL);
         }
 
         public List<VNP_BASE_UNIT> GetAllEmailReceivers(uint emailID)  // emailID
         {
-            IEnumerable<VNP_BASE_UNIT> result = _objList.Where(obj => obj.parent_l_uid == emailID && obj.type == 46);
-
-            return result.ToList();
+            return _objList.Where(obj => obj.parent_l_uid == emailID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_RECEIVER).ToList();
         }
 
         public List<VNP_BASE_UNIT> GetAllEmailCCs(uint emailID)  // emailID
         {
-            return _objList.FindAll(obj => obj.parent_l_uid == emailID && obj.type == 47);
+            return _objList.FindAll(obj => obj.parent_l_uid == emailID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CC);
         }
 
         public List<VNP_BASE_UNIT> GetAllEmailCameras(uint emailID)  // emailID
         {
             // Matched on uid, not parent_l_uid as receivers and CCs are.
-            return _objList.FindAll(obj => obj.uid == emailID && obj.type == 48);
+            return _objList.FindAll(obj => obj.uid == emailID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA);
         }
 
         public List<VNP_BASE_UNIT> GetAllEmailCameraAlrams(uint emailID)  // emailID
         {
-            return _objList.FindAll(obj => obj.parent_l_uid == emailID && obj.type == 51);
+            return _objList.FindAll(obj => obj.parent_l_uid == emailID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA_ALARM);
         }       
 
         public List<VNP_BASE_UNIT> GetAllBackupCommon()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 60);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_BACKUP_COMMON);
         }
 
         public List<VNP_BASE_UNIT> GetAllBackupSchedules()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 49);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_BACKUP_SCHEDULE);
         }
 
         public List<VNP_BASE_UNIT> GetAllBackupRemotes()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 55);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_BACKUP_REMOTE);
         }
 
         public List<VNP_BASE_UNIT> GetAllUserGroups()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 34);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_USER_GROUP);
         }
 
         public List<VNP_BASE_UNIT> GetAllUsers(uint userGroupID)  // userGroupID
         {
-            return _objList.FindAll(obj => obj.parent_l_uid == userGroupID && obj.type == 33);
+            return _objList.FindAll(obj => obj.parent_l_uid == userGroupID && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_USER);
         }
 
         public List<VNP_BASE_UNIT> GetAllDiskInfos()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 40);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_NVR_DISK_INFO);
         }
 
         public List<VNP_BASE_UNIT> GetAllIpFilters()  // uid
@@ -209,22 +205,22 @@ namespace TelvoDex
 
         public List<VNP_BASE_UNIT> GetAllDeviceSps()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 58);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_REG_DEVICE_SP);
         }
 
         public List<VNP_BASE_UNIT> GetAllVendors()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 59);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_REG_VENDOR);
         }
 
         public List<VNP_BASE_UNIT> GetAllEventSounds()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 52);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EVENT_SOUND);
         }
 
         public List<VNP_BASE_UNIT> GetAllEventSoundFiles()  // uid
         {
-            return _objList.FindAll(obj => obj.type == 53);
+            return _objList.FindAll(obj => obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EVENT_SOUND_FILE);
         }
 
         public VNP_VIDEO_INFO GetVideoInfo(uint cameraID, VideoSource source)
@@ -235,9 +231,9 @@ namespace TelvoDex
             {
                 return null;
             }
-            // Each handled case overwrites this value, and an unrecognised source returns null, so
-            // the camera's own source byte always decides the match below.
-            byte videoSource = camera.live_video_source;
+            // Each handled case sets this value, and an unrecognised source returns null, so the
+            // camera's own source byte always decides the match below.
+            byte videoSource;
             switch (source)
             {
                 case VideoSource.Live:
@@ -255,7 +251,7 @@ namespace TelvoDex
 
             if (camera != null)
             {
-                List<VNP_BASE_UNIT> videos = _objList.FindAll(obj => obj.parent_p_uid == camera.uid && obj.type == 6);
+                List<VNP_BASE_UNIT> videos = _objList.FindAll(obj => obj.parent_p_uid == camera.uid && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CHANNEL);
                 // The foreach casts every element to VNP_VIDEO; an element of another runtime type
                 // would throw InvalidCastException.
                 foreach (VNP_VIDEO video in videos)
@@ -288,7 +284,7 @@ namespace TelvoDex
                 // the lock is released.
                 lock (_thisLock)
                 {                    
-                    videos = _objList.FindAll(obj => obj.parent_p_uid == camera.uid && obj.type == 6);
+                    videos = _objList.FindAll(obj => obj.parent_p_uid == camera.uid && obj.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CHANNEL);
                 }
 
                 VideoInfo videoInfo;

@@ -114,7 +114,7 @@ namespace TelvoDex
         /// <summary>
         /// 將傳入更動過的物件以Byte array格式送出.(專門給host端使用，不進行物件檢查)
         /// </summary>
-        /// <param name="obj">要進行更動的物件別名</param>
+        /// <param name="objStruct">要進行更動的物件別名</param>
         public void ChangeObject(byte[] objStruct, byte subType)
         {
             //特別處理：Activate Index發生在VNP_NVR填完訊息以後
@@ -128,14 +128,11 @@ namespace TelvoDex
                     // Unlike the XML overload, entries of camera type that are not VNP_CAMERA are
                     // filtered out instead of failing the cast.
                     IEnumerable<VNP_CAMERA> allCamera = _objList.Where(obj => obj.type == VNPE_UNIT_TYPE.VNPE_UNIT_CAMERA)
-                        .Select(obj => new { obj, camera = obj as VNP_CAMERA })
-                        .Where(e => e.camera != null)
-                        .Select(e => e.camera);
+                        .OfType<VNP_CAMERA>();
 
                     // Count() runs the query once and the foreach runs it again; both passes see
                     // the same _objList as long as nothing edits it in between.
-                    int allCameraCounts = allCamera.Count();
-                    if (allCameraCounts > 0)
+                    if (allCamera.Count() > 0)
                     {
                         List<VNP_BASE_UNIT> reCheck = new List<VNP_BASE_UNIT>();
                         foreach (VNP_CAMERA camera in allCamera)
@@ -190,14 +187,14 @@ namespace TelvoDex
         /// <param name="systemSettingStruct">System settings byte紀錄</param>
         public void RequestWindowsLogon(byte[] systemSettingStruct)
         {
-            // Command 51 is given as a raw number with no command_sub; reserved2 = 0x01 marks the
-            // request as its special form.
+            // CMD_WINDOWS_LOGON is sent with no command_sub; reserved2 = 0x01 marks the request as
+            // its special form.
             VNP_CMD_HEADER header = new VNP_CMD_HEADER
             {
                 majorversion = 2,
                 minorversion = 0,
                 type = VNPE_CMD_TYPE.VNPE_CMD_REQUEST,
-                command = 51,
+                command = (byte)VNPE_COMMAND_ID.CMD_WINDOWS_LOGON,
                 length = (uint)systemSettingStruct.Length,
                 session = this.SessionID,
                 //特別處理command_sub變0x01
@@ -265,9 +262,7 @@ namespace TelvoDex
                 //find video by oid index 8
                 IEnumerable<VNP_VIDEO> allVideos = _objList
                     .Where(obj => (obj.parent_p_uid == camera.uid) && (obj.type == VNPE_UNIT_TYPE.VNPE_UNIT_VIDEO))
-                    .Select(obj => new { obj, video = obj as VNP_VIDEO })
-                    .Where(e => e.video != null)
-                    .Select(e=>e.video);
+                    .OfType<VNP_VIDEO>();
 
                 foreach (VNP_VIDEO video in allVideos)
                 {
@@ -350,9 +345,7 @@ namespace TelvoDex
                         //find video by oid index 8
                         IEnumerable<VNP_VIDEO> allVideos = _objList
                             .Where(obj => (obj.parent_p_uid == camera.uid) && (obj.type == VNPE_UNIT_TYPE.VNPE_UNIT_VIDEO))
-                            .Select(obj => new { obj, video = obj as VNP_VIDEO })
-                            .Where(e => e.video != null)
-                            .Select(e => e.video);
+                            .OfType<VNP_VIDEO>();
 
                         foreach (VNP_VIDEO video in allVideos)
                         {
@@ -403,7 +396,7 @@ namespace TelvoDex
                 minorversion = 0,
                 type = VNPE_CMD_TYPE.VNPE_CMD_REQUEST,
                 command = (byte)VNPE_COMMAND_ID.VNP_MCMD_OBJECT_LIST_REQ,
-                command_sub = 4,
+                command_sub = (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_OBJECT_ALL,
                 length = 0,
                 session = this.SessionID,
                 reserved2 = 0x01,
@@ -465,9 +458,9 @@ namespace TelvoDex
         /// <summary>
         /// 取得object列表中指定遠端object的實體
         /// </summary>
-        /// <param name="objectID2">遠端物件的oid號碼，bytes argument將代表oid號碼</param>
+        /// <param name="oid">遠端物件的oid號碼，bytes argument將代表oid號碼</param>
         /// <returns>回傳遠端基本物件實體</returns>
-        public VNP_BASE_UNIT GetObject(byte[] objectID2)
+        public VNP_BASE_UNIT GetObject(byte[] oid)
         {
             // Only NVR, device, camera, video and alarm types are compared by oid; any other type
             // is skipped even if its oid matches. The first match in list order wins.
@@ -476,7 +469,7 @@ namespace TelvoDex
                 if (obj.type == VNPE_UNIT_TYPE.VNPE_UNIT_NVR_3800)
                 {
                     VNP_NVR nvr = obj as VNP_NVR;
-                    if (nvr != null && BufferManipulations.CompareByteArrays(nvr.oid, objectID2))
+                    if (nvr != null && BufferManipulations.CompareByteArrays(nvr.oid, oid))
                         return nvr;
                     else
                         continue;
@@ -487,7 +480,7 @@ namespace TelvoDex
                      obj.type == VNPE_UNIT_TYPE.VNPE_UNIT_DEV_CAMOBJECT)
                 {
                     VNP_DEVICE device = obj as VNP_DEVICE;
-                    if (device != null && BufferManipulations.CompareByteArrays(device.oid, objectID2))
+                    if (device != null && BufferManipulations.CompareByteArrays(device.oid, oid))
                         return device;
                     else
                         continue;
@@ -495,7 +488,7 @@ namespace TelvoDex
                 else if (obj.type == VNPE_UNIT_TYPE.VNPE_UNIT_CAMERA)
                 {
                     VNP_CAMERA camera = obj as VNP_CAMERA;
-                    if (camera != null && BufferManipulations.CompareByteArrays(camera.oid, objectID2))
+                    if (camera != null && BufferManipulations.CompareByteArrays(camera.oid, oid))
                         return camera;
                     else
                         continue;
@@ -503,7 +496,7 @@ namespace TelvoDex
                 else if (obj.type == VNPE_UNIT_TYPE.VNPE_UNIT_VIDEO)
                 {
                     VNP_VIDEO video = obj as VNP_VIDEO;
-                    if (video != null && BufferManipulations.CompareByteArrays(video.oid, objectID2))
+                    if (video != null && BufferManipulations.CompareByteArrays(video.oid, oid))
                         return video;
                     else
                         continue;
@@ -511,7 +504,7 @@ namespace TelvoDex
                 else if (obj.type == VNPE_UNIT_TYPE.VNPE_UNIT_ALARM_IN)
                 {
                     VNP_ALARM_IN alarmIn = obj as VNP_ALARM_IN;
-                    if (alarmIn != null && BufferManipulations.CompareByteArrays(alarmIn.oid, objectID2))
+                    if (alarmIn != null && BufferManipulations.CompareByteArrays(alarmIn.oid, oid))
                         return alarmIn;
                     else
                         continue;
@@ -519,7 +512,7 @@ namespace TelvoDex
                 else if (obj.type == VNPE_UNIT_TYPE.VNPE_UNIT_ALARM_OUT)
                 {
                     VNP_ALARM_OUT alarmOut = obj as VNP_ALARM_OUT;
-                    if (alarmOut != null && BufferManipulations.CompareByteArrays(alarmOut.oid, objectID2))
+                    if (alarmOut != null && BufferManipulations.CompareByteArrays(alarmOut.oid, oid))
                         return alarmOut;
                 }
                 else

@@ -249,17 +249,17 @@ namespace TelvoDex
                             List<VNP_BASE_UNIT> objList = obj as List<VNP_BASE_UNIT>;
                             VNP_BASE_UNIT mainEmail = objList.Find(item => item.type == (int)VNPE_COMMAND_ID.CMD_TYPE_EMAIL);
 
-                            List<VNP_BASE_UNIT> emailRecevierList = objList.FindAll(item => item.type == (int)VNPE_COMMAND_ID.CMD_TYPE_EMAIL_RECIVER);
+                            List<VNP_BASE_UNIT> emailReceiverList = objList.FindAll(item => item.type == (int)VNPE_COMMAND_ID.CMD_TYPE_EMAIL_RECIVER);
                             List<VNP_BASE_UNIT> emailCCList = objList.FindAll(item => item.type == (int)VNPE_COMMAND_ID.CMD_TYPE_EMAIL_CC);
-                            List<VNP_BASE_UNIT> emailCameraAlarmList = objList.FindAll(item => item.type == (int)VNPE_COMMAND_ID.CMD_TYPE_EMAIL_CAMERA_ALARM);
+                            List<VNP_BASE_UNIT> emailCameraList = objList.FindAll(item => item.type == (int)VNPE_COMMAND_ID.CMD_TYPE_EMAIL_CAMERA_ALARM);
 
                             // Children are written in a fixed order: receivers, then CC entries,
-                            // then camera-alarm entries.
+                            // then camera entries.
                             pkt = XMLHelperEx.ObjToXml(mainEmail, "EMAIL");
 
-                            foreach (var emailRecevier in emailRecevierList)
+                            foreach (var emailReceiver in emailReceiverList)
                             {
-                                pkt.BeginNode("RECEIVER", emailRecevier);
+                                pkt.BeginNode("RECEIVER", emailReceiver);
                                 pkt.EndNode();
                             }
 
@@ -269,12 +269,12 @@ namespace TelvoDex
                                 pkt.EndNode();
                             }
 
-                            foreach (var camera in emailCameraAlarmList)
+                            foreach (var camera in emailCameraList)
                             {
                                 pkt.BeginNode("CAMERA", camera);
 
-                                // An alarm entry attaches to the camera-alarm entry whose uid
-                                // matches its email_uid. Each alarm entry must be a
+                                // An alarm entry attaches to the camera entry whose uid matches
+                                // its email_uid. Each alarm entry must be a
                                 // VNP_EMAIL_CAMERA_ALARM for the cast to yield a value.
                                 List<VNP_BASE_UNIT> alarmList = objList.FindAll(item => item.type == (int)VNPE_COMMAND_ID.CMD_TYPE_EMAIL_ALARM && (item as VNP_EMAIL_CAMERA_ALARM).email_uid == camera.uid);
 

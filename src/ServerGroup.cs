@@ -491,7 +491,7 @@ namespace TelvoDex
         public VNP_NVR GetNVR() { return _master.GetNVR(); }
         public VNP_BASE_UNIT GetObject(uint objectID) { return _master.GetObject(objectID); }
         public VNP_BASE_UNIT GetObject(uint objectID, byte type, byte subType) { return _master.GetObject(objectID, type, subType); }
-        public VNP_BASE_UNIT GetObject(byte[] objectID2) { return _master.GetObject(objectID2); }
+        public VNP_BASE_UNIT GetObject(byte[] oid) { return _master.GetObject(oid); }
         public List<VNP_BASE_UNIT> GetAllStorageServers() { return _master.GetAllStorageServers(); }
         public List<VNP_BASE_UNIT> GetAllDevices() { return _master.GetAllDevices(); }
         public List<VNP_BASE_UNIT> GetAllCameras() { return _master.GetAllCameras(); }

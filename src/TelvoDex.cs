@@ -65,12 +65,10 @@ namespace TelvoDex
 		{	
 			// The log line carries the library version and the assembly's linker timestamp in
 			// yyyyMMddHHmmss form, so a log shows which build was loaded.
-			string str1 = String.Format("TelvoDex NET40 Loading {0}.{1}.{2}", 
+			SolralixDebug.WriteLine(String.Format("TelvoDex NET40 Loading {0}.{1}.{2}", 
 				TelvoDexInfo.com_majorversion,
 				TelvoDexInfo.com_minorversion,
-				TelvoDexInfo.RetrieveLinkerTimestamp().ToString("yyyyMMddHHmmss"));
-			
-			SolralixDebug.WriteLine(str1);
+				TelvoDexInfo.RetrieveLinkerTimestamp().ToString("yyyyMMddHHmmss")));
 
 			// The handler is attached before DoWork starts, so any scan event raised by the search
 			// already has a subscriber.
@@ -144,13 +142,13 @@ namespace TelvoDex
 
 						// The event is forwarded after the clean-up, so during the handler
 						// GetMediaItem already returns null for the closed stream.
-						BeginFireDeviceEvent(Event, serverGroupID, e);
+						FireDeviceEvent(Event, serverGroupID, e);
 					}
 					break;
 				// Non-object events are forwarded without any check of the group's connection
 				// state.
 				default:
-					BeginFireDeviceEvent(Event, serverGroupID, e);
+					FireDeviceEvent(Event, serverGroupID, e);
 					break;
 			}
 		}
@@ -194,7 +192,7 @@ namespace TelvoDex
 					break;
 			}
 
-			BeginFireDeviceEvent(Response, serverGroupID, e);
+			FireDeviceEvent(Response, serverGroupID, e);
 		}
 
 		/// <summary>
@@ -407,19 +405,17 @@ namespace TelvoDex
 				}
 
 				// The object's type byte is cast to the device-type enum for the check.
-				VNPE_DEVICE_TYPE device_type = (VNPE_DEVICE_TYPE)obj.type;
-				if (device_type != VNPE_DEVICE_TYPE.VNP_OTYPE_NVR)
+				if ((VNPE_DEVICE_TYPE)obj.type != VNPE_DEVICE_TYPE.VNP_OTYPE_NVR)
 				{
 					stream.Close();
 					return;
 				}
 
-				Stream _stream = stream;
 				XMLHelper xmlHelper = new XMLHelper("RequestConfigImport");
 				xmlHelper.SetAttribute("type", obj.type);
 				// file_size comes from the stream length, so the stream must support Length; the
 				// same length sizes the buffer below.
-				xmlHelper.SetAttribute("file_size", _stream.Length);
+				xmlHelper.SetAttribute("file_size", stream.Length);
 				xmlHelper.SetAttribute("item", items);
 				xmlHelper.SetAttribute("file_name", ObjectByteArrayConverter.ByteArrayToString(filePath));
 
@@ -433,16 +429,16 @@ namespace TelvoDex
 				byte[] xmlArray = xmlHelper.XmlToArray();
 
 				// The whole file is read into memory in one buffer.
-				byte[] data = new byte[_stream.Length];
+				byte[] data = new byte[stream.Length];
 				try
 				{
-					_stream.Read(data, 0, data.Length);
+					stream.Read(data, 0, data.Length);
 				}
 				finally
 				{
 					// The stream is closed here, even when the read fails, so the caller must not
 					// use it after this call.
-					_stream.Close();
+					stream.Close();
 				}
 
 				// The file bytes travel as a separate data block after the XML header.
@@ -629,30 +625,30 @@ namespace TelvoDex
 
 			// Find returns only the first object of the account type; further ones are ignored.
 			VNP_BASE_UNIT email = list.Find(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL);
-			List<VNP_BASE_UNIT> receiver = list.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_RECEIVER);
-			List<VNP_BASE_UNIT> cc = list.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CC);
-			List<VNP_BASE_UNIT> camera = list.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA);
+			List<VNP_BASE_UNIT> receiverList = list.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_RECEIVER);
+			List<VNP_BASE_UNIT> ccList = list.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CC);
+			List<VNP_BASE_UNIT> cameraList = list.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA);
 
 			XMLHelper xmlHelper = XMLHelperEx.ObjToXml(email, "EMAIL");
-			foreach (VNP_BASE_UNIT obj1 in receiver)
+			foreach (VNP_BASE_UNIT receiver in receiverList)
 			{
-				xmlHelper.BeginNode("RECEIVER", obj1);
+				xmlHelper.BeginNode("RECEIVER", receiver);
 				xmlHelper.EndNode();
 			}
-			foreach (VNP_BASE_UNIT obj2 in cc)
+			foreach (VNP_BASE_UNIT cc in ccList)
 			{
-				xmlHelper.BeginNode("CC", obj2);
+				xmlHelper.BeginNode("CC", cc);
 				xmlHelper.EndNode();
 			}
-			foreach (VNP_BASE_UNIT obj3 in camera)
+			foreach (VNP_BASE_UNIT camera in cameraList)
 			{
-				xmlHelper.BeginNode("CAMERA", obj3);
+				xmlHelper.BeginNode("CAMERA", camera);
 				// A camera's alarms are the alarm objects whose email_uid equals that camera's
 				// uid.
-				List<VNP_BASE_UNIT> list1 = list.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA_ALARM && (item as VNP_EMAIL_CAMERA_ALARM).email_uid == obj3.uid);
-				foreach (VNP_BASE_UNIT obj in list1)
+				List<VNP_BASE_UNIT> alarmList = list.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA_ALARM && (item as VNP_EMAIL_CAMERA_ALARM).email_uid == camera.uid);
+				foreach (VNP_BASE_UNIT alarm in alarmList)
 				{
-					xmlHelper.BeginNode("ALARM", obj);
+					xmlHelper.BeginNode("ALARM", alarm);
 					xmlHelper.EndNode();
 				}
 				xmlHelper.EndNode();
@@ -673,7 +669,7 @@ namespace TelvoDex
 
 			// Resolved through the group, not through this class's GetObject, so an exception here
 			// is not caught.
-			VNP_NVR nvr = serverGroup.GetObject((uint)9) as VNP_NVR;
+			VNP_NVR nvr = serverGroup.GetObject(9) as VNP_NVR;
 			XMLHelper xmlHelper = XMLHelperEx.ObjToXml(nvr, "NVR");
 			xmlHelper.BeginNode("DDNS_INFO", DDNSInfo);
 
@@ -866,7 +862,7 @@ namespace TelvoDex
 		/// </summary>
 		public void RequestMasterServerAutoScan(int nScanDuration)
 		{
-			AutoSearchMaster.SerchMasterServer(nScanDuration);
+			AutoSearchMaster.SearchMasterServer(nScanDuration);
 		}
 
 		/// <summary>
@@ -916,7 +912,7 @@ namespace TelvoDex
 
 				// The wrap keeps the counter in ushort range; 65535 goes back to 0 instead of
 				// overflowing.
-				if (nMedia >= 65535) nMedia = 0;
+				if (nMedia >= ushort.MaxValue) nMedia = 0;
 				else ++nMedia;
 			} while (list.Contains(mediaSessionID));
 
@@ -958,18 +954,10 @@ namespace TelvoDex
 					// kept.
 					if (tile != null && tile.mediaID == mediaID && mediaSessionID != 0)
 					{
-						// For mediaType 1 the existing stream stays open and the call ends with -2
+						// For a live stream the existing stream stays open and the call ends with -2
 						// without sending or storing anything.
-						if (mediaType == 1)
+						if (mediaType == (int)VNP_MREQ_MTYPE.MREQ_LIVE)
 						{
-							MediaItem mediaItem = new MediaItem();
-							mediaItem._serverGroupID = serverGroupID;
-							mediaItem._cameraID = cameraID;
-							mediaItem._mediaType = mediaType;
-							DeviceEventArgs e = new DeviceEventArgs();
-							e.Seq = seq;
-							e.ResponseCode = ResponseCode.MediaOpen_OK;
-							e.Data = mediaItem;
                             return -2; 
 						}
 						else
@@ -994,7 +982,6 @@ namespace TelvoDex
 					// multicastMediaID stays 0 until a MediaOpen_OK response reports one through
 					// OnResponse.
 					tile.multicastMediaID = 0;
-					tile.mediaSessionID = mediaSessionID;
 					tile.mediaType = (VNP_MREQ_MTYPE)mediaType;
 				}
 				else
@@ -1005,7 +992,6 @@ namespace TelvoDex
 					tile.cameraUID = cameraID;
 					tile.mediaID = mediaID;
 					tile.multicastMediaID = 0;
-					tile.mediaSessionID = mediaSessionID;
 					tile.mediaType = (VNP_MREQ_MTYPE)mediaType;
 
 					MediaList.Add(mediaSessionID, tile);
@@ -1017,12 +1003,12 @@ namespace TelvoDex
 			xmlHelper.SetAttribute("parent_pid", camera.parent_p_uid);
 			xmlHelper.SetAttribute("uid", camera.uid);
 			xmlHelper.SetAttribute("mtype", (byte)mediaType);
-			// mediaType 1 uses the group's live protocol; every other type uses its search
+			// A live stream uses the group's live protocol; every other type uses its search
 			// protocol.
-			xmlHelper.SetAttribute("protocol", (mediaType == 1) ?
+			xmlHelper.SetAttribute("protocol", (mediaType == (int)VNP_MREQ_MTYPE.MREQ_LIVE) ?
 				serverGroup.LiveMediaProtocol : serverGroup.SearchMediaProtocol);
 			// cmd 0 opens the stream; RequestMediaClose sends the same message name with cmd 1.
-			xmlHelper.SetAttribute("cmd", (short)0);
+			xmlHelper.SetAttribute("cmd", (short)VNP_MREQ_COMMAND.MEDIA_OPEN);
 			xmlHelper.SetAttribute("profile_id", (byte)profile);
 			xmlHelper.SetAttribute("time_start", startTime);
 			xmlHelper.SetAttribute("time_end", endTime);
@@ -1078,10 +1064,10 @@ namespace TelvoDex
 					// its session ID.
 					if (mediaSessionID > 0)
 					{
-						uint _multicastMediaID = MediaList[mediaSessionID].multicastMediaID;
+						uint multicastMediaID = MediaList[mediaSessionID].multicastMediaID;
 
-						if (MulticastMediaList.ContainsKey(_multicastMediaID)) 
-							MulticastMediaList.Remove(_multicastMediaID);
+						if (MulticastMediaList.ContainsKey(multicastMediaID)) 
+							MulticastMediaList.Remove(multicastMediaID);
 						MediaList.Remove(mediaSessionID);
 						return -1;
 					}
@@ -1116,7 +1102,7 @@ namespace TelvoDex
 					xmlHelper.SetAttribute("track_id", trackID);
 					byte[] xmlArray = xmlHelper.XmlToArray();
 					// Media control always uses sequence number 0.
-					serverGroup.RequestStorage(VNPE_COMMAND_ID.CMD_MEDIA_CONTROL, xmlArray, (ushort)0);
+					serverGroup.RequestStorage(VNPE_COMMAND_ID.CMD_MEDIA_CONTROL, xmlArray, 0);
 					break;
 				}
 			}
@@ -1227,7 +1213,7 @@ namespace TelvoDex
 				XMLHelper xmlHelper = new XMLHelper("SEARCH_CALENDAR");
 				// MEDIA_TAG_AUDIO gives mode 1; MEDIA_TAG_VIDEO and any other value give 0.
 				xmlHelper.SetAttribute("mode", (mediaType == (int)VNPE_MEDIA_TAG_ENUM.MEDIA_TAG_VIDEO) ? 0 :
-					(int)((mediaType == (int)VNPE_MEDIA_TAG_ENUM.MEDIA_TAG_AUDIO) ? 1 : 0));
+					((mediaType == (int)VNPE_MEDIA_TAG_ENUM.MEDIA_TAG_AUDIO) ? 1 : 0));
 				xmlHelper.SetAttribute("start", startTime);
 				xmlHelper.SetAttribute("end", endTime);
 				foreach (uint cameraID in cameraIDs)
@@ -1252,7 +1238,7 @@ namespace TelvoDex
 			{
 				XMLHelper xmlHelper = new XMLHelper("SEARCH_TIME");
 				xmlHelper.SetAttribute("mode", (mediaType == (int)VNPE_MEDIA_TAG_ENUM.MEDIA_TAG_VIDEO) ? 0 :
-					(int)((mediaType == (int)VNPE_MEDIA_TAG_ENUM.MEDIA_TAG_AUDIO) ? 1 : 0));
+					((mediaType == (int)VNPE_MEDIA_TAG_ENUM.MEDIA_TAG_AUDIO) ? 1 : 0));
 				xmlHelper.SetAttribute("start", startTime);
 				xmlHelper.SetAttribute("end", endTime);
 				xmlHelper.SetAttribute("track_id", trackID);
@@ -1277,18 +1263,17 @@ namespace TelvoDex
 			ServerGroup serverGroup = _serverGroupList.Find(item => item.ServerGroupID == serverGroupID);
 			if (serverGroup != null)
 			{
-				int tmp = 0;
+				uint iv_eventType = 0;
 				// 0x200 gives 2, 0x400 gives 4, 0x800 gives 8, 0x1000 gives 16, 0x2000 gives 32
 				// and 0x10000 gives 1. Only exact matches count, so a value with two of these bits
 				// set gives 0.
-				if (eventType == 0x10000) tmp = 1;
-				else if (eventType == 0x2000) tmp = 32;
-				else if (eventType == 0x1000) tmp = 16;
-				else if (eventType == 0x800) tmp = 8;
-				else if (eventType == 0x400) tmp = 4;
-				else if (eventType == 0x200) tmp = 2;
+				if (eventType == 0x10000) iv_eventType = 1;
+				else if (eventType == 0x2000) iv_eventType = 32;
+				else if (eventType == 0x1000) iv_eventType = 16;
+				else if (eventType == 0x800) iv_eventType = 8;
+				else if (eventType == 0x400) iv_eventType = 4;
+				else if (eventType == 0x200) iv_eventType = 2;
                 
-				uint iv_eventType = (uint)tmp;
 				uint event_type = (uint)VNPE_VIDEO_RECORD_TYPE.VIDEO_RTYPE_IV_EVENT;
 
 				// With no IV match the record type comes from the switch below.
@@ -1336,7 +1321,7 @@ namespace TelvoDex
 				// EVENT_SEARCH sub-command and the type fields tell the two apart.
 				XMLHelper xmlHelper = new XMLHelper("SEARCH_TIME");
 				xmlHelper.SetAttribute("mode", (mediaType == (int)VNPE_MEDIA_TAG_ENUM.MEDIA_TAG_VIDEO) ? 0 :
-					(int)((mediaType == (int)VNPE_MEDIA_TAG_ENUM.MEDIA_TAG_AUDIO) ? 1 : 0));
+					((mediaType == (int)VNPE_MEDIA_TAG_ENUM.MEDIA_TAG_AUDIO) ? 1 : 0));
 				xmlHelper.SetAttribute("start", startTime);
 				xmlHelper.SetAttribute("end", endTime);
 				xmlHelper.SetAttribute("type", event_type);
@@ -2025,12 +2010,12 @@ namespace TelvoDex
 			return null;
 		}
 
-		public VNP_BASE_UNIT GetObject(int serverGroupID, byte[] objectID2)
+		public VNP_BASE_UNIT GetObject(int serverGroupID, byte[] oid)
 		{
 			ServerGroup serverGroup = _serverGroupList.Find(item => item.ServerGroupID == serverGroupID);
 			if (serverGroup != null)
 			{
-				return serverGroup.GetObject(objectID2);
+				return serverGroup.GetObject(oid);
 			}
 			return null;
 		}
@@ -2389,9 +2374,7 @@ namespace TelvoDex
 		/// </summary>
 		public int GetTileID(uint mid)
 		{
-			int tileID = ((int)mid) & 0x003F;
-            
-			return tileID;
+			return ((int)mid) & 0x003F;
 		}
 
         /// <summary>
@@ -2405,15 +2388,13 @@ namespace TelvoDex
 			{
 				if (tile != null && tile.mediaID == mediaID)
 				{
-				    MediaItem mediaItem = new MediaItem()
+				    return new MediaItem()
 				    {
 				        _tileID = tile.mediaID,
 				        _serverGroupID = tile.serverGroupID,
 				        _cameraID = tile.cameraUID,
 				        _mediaType = (int)tile.mediaType
 				    };
-                        
-				    return mediaItem;
 				}
 			}
 
@@ -2473,9 +2454,9 @@ namespace TelvoDex
 		/// Video and audio handlers get the caller's media ID, not the session ID; their return
 		/// value is ignored.
 		/// </summary>
-		public delegate int VideoEventSink(uint medaiID, VideoStream videoStream);
+		public delegate int VideoEventSink(uint mediaID, VideoStream videoStream);
 		public event VideoEventSink Video;
-		public delegate int AudioEventSink(uint medaiID, AudioStream audioStream);
+		public delegate int AudioEventSink(uint mediaID, AudioStream audioStream);
 		public event AudioEventSink Audio;
 
 		#endregion
@@ -2486,9 +2467,9 @@ namespace TelvoDex
 		/// Invokes the handlers directly on the calling thread, so they run on the ServerGroup's
 		/// callback thread and an exception from a handler reaches that caller.
 		/// </summary>
-		private void BeginFireDeviceEvent(DeviceEventSink dels, int serverGroupID, DeviceEventArgs e)
+		private void FireDeviceEvent(DeviceEventSink handler, int serverGroupID, DeviceEventArgs e)
 		{
-			dels(serverGroupID, e);
+			handler(serverGroupID, e);
 		}
 
 		/// <summary>
@@ -2501,8 +2482,8 @@ namespace TelvoDex
 			{
 				// Any exception from the handler resurfaces at EndInvoke and is logged with its
 				// base stack trace below.
-				DeviceEventSink dels = (DeviceEventSink)((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate;
-				dels.EndInvoke(ar);
+				DeviceEventSink handler = (DeviceEventSink)((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate;
+				handler.EndInvoke(ar);
 			}
 			catch (Exception e)
 			{
@@ -2563,7 +2544,7 @@ namespace TelvoDex
 					{
 						// Otherwise obj is a setting block, and the root is the NVR cached under
 						// object ID 9.
-						VNP_NVR nvr = serverGroup.GetObject((uint)9) as VNP_NVR;
+						VNP_NVR nvr = serverGroup.GetObject(9) as VNP_NVR;
 						switch ((VNPE_SUB_COMMAND_ID)subType)
 						{
 							case VNPE_SUB_COMMAND_ID.CMD_SUB_SYSTEM_SETTING:
@@ -2699,26 +2680,26 @@ namespace TelvoDex
 					{
 						List<VNP_BASE_UNIT> emailList = obj as List<VNP_BASE_UNIT>;
 						VNP_BASE_UNIT email = emailList.Find(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL);
-						List<VNP_BASE_UNIT> receiver = emailList.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_RECEIVER);
-						List<VNP_BASE_UNIT> cc = emailList.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CC);
-						List<VNP_BASE_UNIT> camera = emailList.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA);
+						List<VNP_BASE_UNIT> receiverList = emailList.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_RECEIVER);
+						List<VNP_BASE_UNIT> ccList = emailList.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CC);
+						List<VNP_BASE_UNIT> cameraList = emailList.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA);
 
 						xmlHelper = XMLHelperEx.ObjToXml(email, "EMAIL");
-						foreach (VNP_BASE_UNIT rec in receiver)
+						foreach (VNP_BASE_UNIT receiver in receiverList)
 						{
-							xmlHelper.BeginNode("RECEIVER", rec);
+							xmlHelper.BeginNode("RECEIVER", receiver);
 							xmlHelper.EndNode();
 						}
-						foreach (VNP_BASE_UNIT cec in cc)
+						foreach (VNP_BASE_UNIT cc in ccList)
 						{
-							xmlHelper.BeginNode("CC", cec);
+							xmlHelper.BeginNode("CC", cc);
 							xmlHelper.EndNode();
 						}
-						foreach (VNP_BASE_UNIT camera1 in camera)
+						foreach (VNP_BASE_UNIT camera in cameraList)
 						{
-							xmlHelper.BeginNode("CAMERA", camera1);
+							xmlHelper.BeginNode("CAMERA", camera);
 							List<VNP_BASE_UNIT> alarmList = emailList.FindAll(item => item.type == (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA_ALARM
-								&& (item as VNP_EMAIL_CAMERA_ALARM).email_uid == camera1.uid);
+								&& (item as VNP_EMAIL_CAMERA_ALARM).email_uid == camera.uid);
 							foreach (VNP_BASE_UNIT alarm in alarmList)
 							{
 								xmlHelper.BeginNode("ALARM", alarm);

@@ -79,7 +79,7 @@ namespace TelvoDex
 	                if (_frameSize > 0)
 	                {
 	                    _frame = new Byte[_frameSize];
-	                    int _frameIndex = 0;
+	                    int frameIndex = 0;
 	                    int headerSize = Marshal.SizeOf(typeof(VNP_MEDIA_HEADER));
 	
 	                    foreach (var pkt in _packetList)
@@ -87,9 +87,9 @@ namespace TelvoDex
 	                        var head = pkt.PacketHeader;
 	                        var stream = pkt.PacketStream;
 	                        // Payload beyond the announced frame size is not copied.
-	                        int count = Math.Min((int)head.length, _frame.Length - _frameIndex);
-	                        Array.Copy(stream, headerSize, _frame, _frameIndex, count);
-	                        _frameIndex += count;
+	                        int count = Math.Min((int)head.length, _frame.Length - frameIndex);
+	                        Array.Copy(stream, headerSize, _frame, frameIndex, count);
+	                        frameIndex += count;
 	                    }
 	                }
 	                else //if the packet lengths are 0

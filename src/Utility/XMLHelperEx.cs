@@ -16,15 +16,11 @@ namespace TelvoDex.Utility
 
 			XMLHelper pkt = new XMLHelper(name);
 
-			FieldInfo[] fieldInfoList = objType.GetFields();
-
-			foreach (FieldInfo item in fieldInfoList)
+			foreach (FieldInfo item in objType.GetFields())
 			{
 				if (item.FieldType.IsArray)
 				{
-					string fieldName = item.FieldType.Name;
-
-					switch (fieldName)
+					switch (item.FieldType.Name)
 					{
 						case "byte[]":
 						case "Byte[]":
