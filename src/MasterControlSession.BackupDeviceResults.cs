@@ -110,7 +110,7 @@ namespace TelvoDex
                 // the header size.
                 ParseList(ref objList, ref videoInfoList, packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), (packet.PacketStreamLength - Marshal.SizeOf(typeof(VNP_CMD_HEADER))));
 
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -149,7 +149,7 @@ namespace TelvoDex
 
             if (header.rescode == VMSCommon.RSA_SUCCESS)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -161,7 +161,7 @@ namespace TelvoDex
             }
             else if (header.rescode == VMSCommon.RSA_USER_NOT_FOUND)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -174,7 +174,7 @@ namespace TelvoDex
             }
             else if (header.rescode == VMSCommon.RSA_RIGHT_PASSWD)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -187,7 +187,7 @@ namespace TelvoDex
             }
             else if (header.rescode == VMSCommon.RSA_MAX_CONNECTION)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -200,7 +200,7 @@ namespace TelvoDex
             }
             else if (header.rescode == VMSCommon.RSA_ALREADY_CONNECTED_VIEW_DEVICE)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -211,13 +211,13 @@ namespace TelvoDex
             }
             else if (header.rescode == VMSCommon.RSA_ERR_INVALID_UID)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() { Seq = header.sequence, ResponseCode = ResponseCode.DeviceConnection_Failed, Description = Description.ObjectNotExist, Data = objList });
             }
             else if (header.rescode == VMSCommon.RSA_NO_CONNECTED_VIEW_DEVICE)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -228,21 +228,21 @@ namespace TelvoDex
                     SubCommand = header.command_sub
                 });
             }
-            else if (header.rescode == 515)
+            else if (header.rescode == (int)VNP_RES_CODE.PASS_NKR)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() { Seq = header.sequence, ResponseCode = ResponseCode.DeviceConnection_Failed, Description = Description.NetworkError, Data = objList });
             }
             else if (header.rescode == VMSCommon.RSA_BAD_STREAM_ERROR)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() { Seq = header.sequence, ResponseCode = ResponseCode.DeviceConnection_Failed, Description = Description.ParameterInvalid, Data = objList });
             }
             else if (header.rescode == VMSCommon.RSA_M_IP_NOT_MATCH)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -255,7 +255,7 @@ namespace TelvoDex
             }
             else if (header.rescode == VMSCommon.RSA_ERR_DB_FAIL)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -268,13 +268,13 @@ namespace TelvoDex
             }
             else if (header.rescode == VMSCommon.RSA_NO_PERMISSION)
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() { Seq = header.sequence, ResponseCode = ResponseCode.DeviceConnection_Failed, Description = Description.UnauthorizedUserAccount, Data = objList });
             }
             else
             {
-                this.UpdateObjectList(objList, videoInfoList, (byte)header.command_sub);
+                this.UpdateObjectList(objList, videoInfoList, header.command_sub);
 
                 base.FireResponse(new DeviceEventArgs() {
                     Seq = header.sequence,
@@ -287,12 +287,10 @@ namespace TelvoDex
         }
 
         /// <summary>
-        /// A heartbeat reply only reads the header. No response event is fired and no list is
-        /// touched.
+        /// A heartbeat reply is ignored: no response event is fired and no list is touched.
         /// </summary>
         private void OnResultToHeartbeat(Packet<VNP_CMD_HEADER> packet)
         {
-            VNP_CMD_HEADER header = packet.PacketHeader;
         }
         #endregion
 

@@ -23,80 +23,80 @@ namespace TelvoDex
         {
             var header = packet.PacketHeader;
             var recvObjList = new List<VNP_BASE_UNIT>();
-            var recvChangLogs = new List<VideoInfo>();
+            var recvVideoInfoList = new List<VideoInfo>();
 
-            ParseList(ref recvObjList, ref recvChangLogs, packet.PacketStream, 
+            ParseList(ref recvObjList, ref recvVideoInfoList, packet.PacketStream, 
                 Marshal.SizeOf(typeof(VNP_CMD_HEADER)), packet.PacketStreamLength - Marshal.SizeOf(typeof(VNP_CMD_HEADER)));
 
-            var devInfo = recvObjList.Find(obj => obj.type == (uint)ITEM_TYPE.DEVICE_INFORMATION);
-            if (header.command_sub == 10 && devInfo != null)
+            var userGroup = recvObjList.Find(obj => obj.type == (uint)ITEM_TYPE.DEVICE_INFORMATION);
+            if (header.command_sub == (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_USERGROUP && userGroup != null)
             {
-                var videoInfo = recvObjList.Where(obj => obj.type == (uint)ITEM_TYPE.CAMERA).Select(obj => obj.uid);
+                var cameraUids = recvObjList.Where(obj => obj.type == (uint)ITEM_TYPE.CAMERA).Select(obj => obj.uid);
 
-                if(authCamera.ContainsKey(devInfo.uid))
+                if(authCamera.ContainsKey(userGroup.uid))
                 {
-                    authCamera[devInfo.uid].Clear();
-                    authCamera[devInfo.uid].AddRange(videoInfo);
+                    authCamera[userGroup.uid].Clear();
+                    authCamera[userGroup.uid].AddRange(cameraUids);
                 }
                 else
                 {
-                    authCamera.Add(devInfo.uid, videoInfo.ToList());
+                    authCamera.Add(userGroup.uid, cameraUids.ToList());
                 }
             }
 
             if (header.rescode == Result.OK)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_OK, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if(header.rescode == 775)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_OK, Data = recvObjList });
             }
-            else if (header.rescode == 4353)
+            else if (header.rescode == (int)VNP_RES_CODE.PASS_NAME_NO)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.UserNotFound, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 4354)
+            else if (header.rescode == (int)VNP_RES_CODE.PASS_NAME_DU)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.PasswordInvalid, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 4355)
+            else if (header.rescode == (int)VNP_RES_CODE.PASS_NAME_DUM)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.UserCountExceeded, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 1321)
+            else if (header.rescode == (int)VNP_RES_CODE.MORE_R_DM)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DeviceModelMismatch, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 1027)
+            else if (header.rescode == VMSCommon.RSA_M_IP_NOT_MATCH)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.MacMismatch, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 768)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.FailedToSend, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 769)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.FailedToReceive, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 2)
+            else if (header.rescode == (int)VNP_RES_CODE.PASS_NF)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.ObjectNotExist, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 513)
+            else if (header.rescode == (int)VNP_RES_CODE.PASS_NC)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
 
                 foreach (var obj in recvObjList)
                 {
@@ -114,42 +114,42 @@ namespace TelvoDex
                 }
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 515)
+            else if (header.rescode == (int)VNP_RES_CODE.PASS_NKR)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.NetworkError, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 772)
+            else if (header.rescode == (int)VNP_RES_CODE.PASS_WP)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.ParameterInvalid, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 1030)
+            else if (header.rescode == (int)VNP_RES_CODE.MORE_R_DIA)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DuplicateAddressesNotAllowed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 1284)
+            else if (header.rescode == (int)VNP_RES_CODE.MORE_DB)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DBError, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 1029)
+            else if (header.rescode == (int)VNP_RES_CODE.MORE_DUA)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.UnauthorizedUserAccount, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4613)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.BannedUserAccount, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 4622)
+            else if (header.rescode == (int)VNP_RES_CODE.MORE_R_DNA)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DuplicateNamesNotAllowed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 4624)
+            else if (header.rescode == (int)VNP_RES_CODE.MORE_R_DDI)
             {
                 if (header.command_sub != 25)
                 {
@@ -158,18 +158,18 @@ namespace TelvoDex
                         return;
                     }
 
-                    UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                    UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                     FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.DuplicateItemEncountered, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
                 }
             }
             else if (header.rescode == 4628)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.WindowsLogonFailed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4630)
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_OK, Description = Description.UseSystemRestart, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
             else if (header.rescode == 4633)
@@ -192,7 +192,7 @@ namespace TelvoDex
             {
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.InvalidNetworkDrivePath, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
-            else if (header.rescode == 4638)
+            else if (header.rescode == (int)VNP_RES_CODE.MORE_R_RA)
             {
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Description = Description.CameraAuthority, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
@@ -210,7 +210,7 @@ namespace TelvoDex
             }
             else
             {
-                UpdateObjectList(recvObjList, recvChangLogs, header.command_sub);
+                UpdateObjectList(recvObjList, recvVideoInfoList, header.command_sub);
                 FireResponse(new DeviceEventArgs { Seq = header.sequence, ResponseCode = ResponseCode.ChangeObject_Failed, Data = recvObjList, Command = header.command, SubCommand = header.command_sub });
             }
         }
@@ -321,7 +321,7 @@ namespace TelvoDex
                     SubCommand = header.command_sub
                 });
             }
-            else if (header.rescode == 513)
+            else if (header.rescode == (int)VNP_RES_CODE.PASS_NC)
             {
                 var recvStruct = new byte[header.length];
                 Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), recvStruct, 0, recvStruct.Length);
@@ -366,7 +366,7 @@ namespace TelvoDex
                     SubCommand = header.command_sub
                 });
             }
-            else if (header.rescode == 1029)
+            else if (header.rescode == (int)VNP_RES_CODE.MORE_DUA)
             {
                 var recvStruct = new byte[header.length];
                 Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), recvStruct, 0, recvStruct.Length);
@@ -475,18 +475,18 @@ namespace TelvoDex
                 Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), recvStruct, 0, recvStruct.Length);
                 XMLHelper xml = new XMLHelper(recvStruct, 0);
 
-                VNP_BACKUP_MANUAL m_BackupManual = xml.XmlToObj<VNP_BACKUP_MANUAL>();
+                VNP_BACKUP_MANUAL backupManual = xml.XmlToObj<VNP_BACKUP_MANUAL>();
 
                 List<XMLHelper> elements = xml.GetXmlsByNames("CAMERA");
 
                 int nIdx = 0;
                 foreach (var element in elements)
                 {
-                    m_BackupManual.cam_uid[nIdx++] = Convert.ToUInt32(element.GetAttribute("uid"));
+                    backupManual.cam_uid[nIdx++] = Convert.ToUInt32(element.GetAttribute("uid"));
                 }
 
                 byte[] result = new byte[Marshal.SizeOf(typeof(VNP_BACKUP_MANUAL))];
-                ObjectByteArrayConverter.ObjectToByteArray(m_BackupManual, ref result);
+                ObjectByteArrayConverter.ObjectToByteArray(backupManual, ref result);
 
                 FireResponse(new DeviceEventArgs
                 {

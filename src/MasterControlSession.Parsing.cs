@@ -22,7 +22,7 @@ namespace TelvoDex
                 Array.Copy(source, 0, target, targetIndex, count);
         }
 
-        private void ParseXmlList(ref List<VNP_BASE_UNIT> objList, ref System.Collections.Generic.List<VideoInfo> videoInfoList, byte[] objStructs, int offset, int size)
+        private void ParseXmlList(ref List<VNP_BASE_UNIT> objList, ref List<VideoInfo> videoInfoList, byte[] objStructs, int offset, int size)
         {
             if (objList.Count > 0)
                 objList.Clear();
@@ -32,7 +32,7 @@ namespace TelvoDex
             XMLHelper xmlHelper = new XMLHelper(data, 0);
             XMLHelper rootxml = xmlHelper.GetRootXml();
             if (rootxml == null) return;
-            String strtype = rootxml.GetAttribute("type");
+            String strtype;
             List<XMLHelper> idxmlList = xmlHelper.GetAllXmls();
             VNPE_DEVICE_TYPE type;
             foreach (XMLHelper idxml in idxmlList)
@@ -87,8 +87,8 @@ namespace TelvoDex
                                 {
                                     vinfo.Data.sCodecInfo = cinfoxml.XmlToObj<VNP_CODEC_INFO>();
 
-                                    List<XMLHelper> restxml = cinfoxml.GetXmlsByNames("RESOLUTION");
-                                    foreach (XMLHelper rxml in restxml)
+                                    List<XMLHelper> resxml = cinfoxml.GetXmlsByNames("RESOLUTION");
+                                    foreach (XMLHelper rxml in resxml)
                                     {
                                         vinfo.Data.sCodecInfo.resolutionList.Add(rxml.XmlToObj<VNP_RESOLUTION_INFO>());
                                     }
@@ -106,19 +106,19 @@ namespace TelvoDex
                         }
                     case VNPE_DEVICE_TYPE.VNP_OTYPE_SITE:
                         {
-                            VNP_BASE_UNIT si = (VNP_BASE_UNIT)idxml.XmlToObj<VNP_BASE_UNIT>();
+                            VNP_BASE_UNIT si = idxml.XmlToObj<VNP_BASE_UNIT>();
                             objList.Add(si);
                             break;
                         }
                     case VNPE_DEVICE_TYPE.VNP_OTYPE_SCHEDULE:
                         {
-                            VNP_SCHEDULE di = idxml.XmlToObj<VNP_SCHEDULE>();
-                            objList.Add(di);
+                            VNP_SCHEDULE sch = idxml.XmlToObj<VNP_SCHEDULE>();
+                            objList.Add(sch);
                             List<XMLHelper> schxmlList = idxml.GetXmlsByNames("SCHEDULE_LINE");
                             foreach (XMLHelper schxml in schxmlList)
                             {
-                                VNP_SCHEDULE_LINE dil = schxml.XmlToObj<VNP_SCHEDULE_LINE>();
-                                objList.Add(dil);
+                                VNP_SCHEDULE_LINE schLine = schxml.XmlToObj<VNP_SCHEDULE_LINE>();
+                                objList.Add(schLine);
                             }
                             break;
                         }
@@ -256,8 +256,8 @@ namespace TelvoDex
                             xmlList = idxml.GetXmlsByNames("NTP");
                             foreach (XMLHelper xml in xmlList)
                             {
-                                VNP_NTP s = xml.XmlToObj<VNP_NTP>();
-                                objList.Add(s);
+                                VNP_NTP ntp = xml.XmlToObj<VNP_NTP>();
+                                objList.Add(ntp);
                             }
                             break;
                         }
@@ -283,19 +283,19 @@ namespace TelvoDex
                         }
                     case VNPE_DEVICE_TYPE.VNP_OTYPE_SYSTEM_ROOT:
                         {
-                            VNP_BASE_UNIT root = (VNP_BASE_UNIT)idxml.XmlToObj<VNP_BASE_UNIT>();
+                            VNP_BASE_UNIT root = idxml.XmlToObj<VNP_BASE_UNIT>();
                             objList.Add(root);
                             break;
                         }
                     case VNPE_DEVICE_TYPE.VNP_OTYPE_SCHEDULE_ROOT:
                         {
-                            VNP_BASE_UNIT sch_root = (VNP_BASE_UNIT)idxml.XmlToObj<VNP_BASE_UNIT>();
+                            VNP_BASE_UNIT sch_root = idxml.XmlToObj<VNP_BASE_UNIT>();
                             objList.Add(sch_root);
                             break;
                         }
                     case VNPE_DEVICE_TYPE.VNP_OTYPE_USERGROUP_ROOT:
                         {
-                            VNP_BASE_UNIT user_root = (VNP_BASE_UNIT)idxml.XmlToObj<VNP_BASE_UNIT>();
+                            VNP_BASE_UNIT user_root = idxml.XmlToObj<VNP_BASE_UNIT>();
                             objList.Add(user_root);
                             break;
                         }
@@ -332,8 +332,8 @@ namespace TelvoDex
                         }
                     case VNPE_DEVICE_TYPE.VNP_OTYPE_SCHEDULE_LINE:
                         {
-                            VNP_SCHEDULE_LINE dil = idxml.XmlToObj<VNP_SCHEDULE_LINE>();
-                            objList.Add(dil);
+                            VNP_SCHEDULE_LINE schLine = idxml.XmlToObj<VNP_SCHEDULE_LINE>();
+                            objList.Add(schLine);
                             break;
                         }
                     case VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL:
@@ -483,18 +483,16 @@ namespace TelvoDex
 
             XMLHelper xmlHelper = new XMLHelper(data, 0);
             List<XMLHelper> idxmlList = xmlHelper.GetXmlsByNames("LOG");
-            VNP_LOG_ITEM el;
             foreach (XMLHelper idxml in idxmlList)
             {
-                el = idxml.XmlToObj<VNP_LOG_ITEM>();
-                logList.Add(el);
+                logList.Add(idxml.XmlToObj<VNP_LOG_ITEM>());
             }
         }
         #endregion
 
         #region normal parse
 
-        private void ParseList(ref List<VNP_BASE_UNIT> objList, ref System.Collections.Generic.List<VideoInfo> videoInfoList, byte[] objStructs, int offset, int size)
+        private void ParseList(ref List<VNP_BASE_UNIT> objList, ref List<VideoInfo> videoInfoList, byte[] objStructs, int offset, int size)
         {
             ParseXmlList(ref objList, ref videoInfoList, objStructs, offset, size);
         }
@@ -506,8 +504,7 @@ namespace TelvoDex
 
             for (int i = 0; i < size; i += Marshal.SizeOf(typeof(VNP_LOG_ITEM)))
             {
-                VNP_LOG_ITEM par = (VNP_LOG_ITEM)ObjectByteArrayConverter.ByteArrayToObject(logStructs, offset + i, typeof(VNP_LOG_ITEM));
-                logList.Add(par);
+                logList.Add((VNP_LOG_ITEM)ObjectByteArrayConverter.ByteArrayToObject(logStructs, offset + i, typeof(VNP_LOG_ITEM)));
             }
         }
 
@@ -521,7 +518,7 @@ namespace TelvoDex
             VNP_CMD_HEADER cmd_header = new VNP_CMD_HEADER();
             cmd_header.majorversion = 2;
             cmd_header.minorversion = 0;
-            cmd_header.type = 1;
+            cmd_header.type = VNPE_CMD_TYPE.VNPE_CMD_REQUEST;
             cmd_header.command = (byte)VNPE_COMMAND_ID.VNP_CMD_INTERNET_TIME;
             cmd_header.length = (uint)Marshal.SizeOf(typeof(VNP_INTERNET_TIME));
             cmd_header.session = this.SessionID;

@@ -192,7 +192,7 @@ namespace TelvoDex
                                     _objList.RemoveAt(idxDel);
 
                                     // RemoveAll
-                                    List<VNP_EMAIL_CAMERA> videoChannels = new List<VNP_EMAIL_CAMERA>();
+                                    List<VNP_EMAIL_CAMERA> emailCameras = new List<VNP_EMAIL_CAMERA>();
                                     // The e-mail's camera entries are collected before the sweep
                                     // at the end, because their camera_uid values are needed to
                                     // find the channel entries, which are linked through
@@ -201,18 +201,18 @@ namespace TelvoDex
                                     {
                                         if (unit.uid == email.uid && unit.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA)
                                         {
-                                            VNP_EMAIL_CAMERA videoChannel = unit as VNP_EMAIL_CAMERA;
-                                            if (videoChannel != null)
+                                            VNP_EMAIL_CAMERA emailCamera = unit as VNP_EMAIL_CAMERA;
+                                            if (emailCamera != null)
                                             {
-                                                videoChannels.Add(videoChannel);
+                                                emailCameras.Add(emailCamera);
                                             }
                                         }
                                     }
 
                                     List<uint> cameraIDs = new List<uint>();
-                                    foreach (VNP_EMAIL_CAMERA videoChannel in videoChannels)
+                                    foreach (VNP_EMAIL_CAMERA emailCamera in emailCameras)
                                     {
-                                        cameraIDs.Add(videoChannel.camera_uid);
+                                        cameraIDs.Add(emailCamera.camera_uid);
                                     }
 
                                     foreach (uint cameraID in cameraIDs)
@@ -241,23 +241,23 @@ namespace TelvoDex
                                     _objList[idxUpdate] = email;
 
                                     // RemoveAll
-                                    List<VNP_EMAIL_CAMERA> videoChannels = new List<VNP_EMAIL_CAMERA>();
+                                    List<VNP_EMAIL_CAMERA> emailCameras = new List<VNP_EMAIL_CAMERA>();
                                     foreach (VNP_BASE_UNIT unit in _objList)
                                     {
                                         if (unit.uid == email.uid && unit.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA)
                                         {
-                                            VNP_EMAIL_CAMERA videoChannel = unit as VNP_EMAIL_CAMERA;
-                                            if (videoChannel != null)
+                                            VNP_EMAIL_CAMERA emailCamera = unit as VNP_EMAIL_CAMERA;
+                                            if (emailCamera != null)
                                             {
-                                                videoChannels.Add(videoChannel);
+                                                emailCameras.Add(emailCamera);
                                             }
                                         }
                                     }
 
                                     List<uint> cameraIDs = new List<uint>();
-                                    foreach (VNP_EMAIL_CAMERA videoChannel in videoChannels)
+                                    foreach (VNP_EMAIL_CAMERA emailCamera in emailCameras)
                                     {
-                                        cameraIDs.Add(videoChannel.camera_uid);
+                                        cameraIDs.Add(emailCamera.camera_uid);
                                     }
 
                                     foreach (uint cameraID in cameraIDs)
@@ -269,28 +269,28 @@ namespace TelvoDex
 
                                     // The list is reused to gather the camera entries from the
                                     // incoming batch instead of the local copy.
-                                    videoChannels.Clear();
+                                    emailCameras.Clear();
                                     foreach (VNP_BASE_UNIT unit in objList)
                                     {
                                         if (unit.uid == email.uid && unit.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA)
                                         {
-                                            VNP_EMAIL_CAMERA videoChannel = unit as VNP_EMAIL_CAMERA;
-                                            if (videoChannel != null)
+                                            VNP_EMAIL_CAMERA emailCamera = unit as VNP_EMAIL_CAMERA;
+                                            if (emailCamera != null)
                                             {
-                                                videoChannels.Add(videoChannel);
+                                                emailCameras.Add(emailCamera);
                                             }
                                         }
                                     }
 
-                                    List<VNP_BASE_UNIT> cameraVideoChannels = new List<VNP_BASE_UNIT>();
-                                    foreach (VNP_EMAIL_CAMERA camera in videoChannels)
+                                    List<VNP_BASE_UNIT> emailCameraChannels = new List<VNP_BASE_UNIT>();
+                                    foreach (VNP_EMAIL_CAMERA camera in emailCameras)
                                     {
                                         // For example, if the batch has two e-mail camera entries
                                         // with camera_uid 5 and 9, this adds every incoming
                                         // channel whose parent_l_uid is 5 or 9.
-                                        cameraVideoChannels.AddRange(objList.FindAll(obj => obj.parent_l_uid == camera.camera_uid && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA_CHANNEL));
+                                        emailCameraChannels.AddRange(objList.FindAll(obj => obj.parent_l_uid == camera.camera_uid && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA_CHANNEL));
                                     }
-                                    _objList.AddRange(cameraVideoChannels);
+                                    _objList.AddRange(emailCameraChannels);
 
                                     // AddRange
                                     List<VNP_BASE_UNIT> emailRelatedList = objList.FindAll(obj => obj.parent_l_uid == email.uid && (obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_MONITORING_ADMINISTRATOR || obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_MONITORING_USER) || (obj.uid == email.uid && obj.type == (byte)ObjectTypeID.OBJTYPE_EMAIL_CAMERA));

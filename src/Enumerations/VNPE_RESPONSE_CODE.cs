@@ -21,9 +21,8 @@ namespace TelvoDex.Enumerations
         EXTERNAL_CONTROL_SUCCESS = 0,
         GET_SNMP_SUCCESS = 0,
 
-        // Failures; a code that raises the same Description as a numeric code in
-        // MasterControlSession.ChangeResults.cs and MasterControlSession.BackupDeviceResults.cs
-        // has that number.
+        // Failures; a code that raises the same Description as a VNP_RES_CODE member has that
+        // member's number.
         RES_NOTCONNECT = 513,
         RES_GETUSER_SETUP_AUTH_NOT_AUTHORIZATION = 1029,
         RES_LOGIN_INVAILID_ID = 4353,

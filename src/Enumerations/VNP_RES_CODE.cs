@@ -1,9 +1,8 @@
 namespace TelvoDex.Enumerations
 {
     /// <summary>
-    /// Failure codes of create and delete replies; each has the number of the literal code that
-    /// raises the same Description in MasterControlSession.ChangeResults.cs and
-    /// MasterControlSession.BackupDeviceResults.cs.
+    /// Failure codes of create, delete, change and device-connection replies; a code raises the
+    /// same Description in each of them.
     /// </summary>
     public enum VNP_RES_CODE
     {
