@@ -20,7 +20,7 @@ namespace TelvoDex
             DeviceEventArgs e = new DeviceEventArgs();
             e.Seq = cmd.sequence;
             // A zero rescode means success; any other value is reported as a failure.
-            e.ResponseCode = cmd.rescode == 0 ? ResponseCode.DeleteLogSearchResults_OK :
+            e.ResponseCode = cmd.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS ? ResponseCode.DeleteLogSearchResults_OK :
                 ResponseCode.DeleteLogSearchResults_Failed;
             e.Command = cmd.command;
             e.SubCommand = cmd.command_sub;
@@ -31,12 +31,12 @@ namespace TelvoDex
         {
             VNP_CMD_HEADER cmd = packet.PacketHeader;
             int headerSize = Marshal.SizeOf(typeof(VNP_CMD_HEADER));
-            long bodyLength = (long)cmd.length;
+            long bodyLength = cmd.length;
             // Both lengths are checked because the header's length field could claim more than the
             // buffer holds; a negative or oversized value sends the failure response instead of
-            // overrunning Array.Copy. With a 24-byte header and PacketStreamLength 100, a body of
-            // up to 76 bytes is accepted.
-            if (cmd.rescode == 0 && bodyLength >= 0 &&
+            // overrunning Array.Copy. With the 20-byte header and PacketStreamLength 100, a body of
+            // up to 80 bytes is accepted.
+            if (cmd.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS && bodyLength >= 0 &&
                 bodyLength <= (long)packet.PacketStreamLength - headerSize &&
                 bodyLength <= (long)packet.PacketStream.Length - headerSize)
             {
@@ -66,7 +66,7 @@ namespace TelvoDex
         private void OnResultToCreateObject(Packet<VNP_CMD_HEADER> packet)
         {
             VNP_CMD_HEADER cmd = packet.PacketHeader;
-            if (cmd.rescode == 0)
+            if (cmd.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS)
             {
                 List<VNP_BASE_UNIT> list = new List<VNP_BASE_UNIT>();
                 List<VideoInfo> vidInfos = new List<VideoInfo>();
@@ -316,7 +316,7 @@ namespace TelvoDex
             // Every business station in the reply loses its camera permission entry once the delete
             // succeeded.
             List<VNP_BASE_UNIT> parentList = list.FindAll(obj => obj.type == (int)VNP_TYPE.VN_OBJ_BIZSTATION);
-            if (cmd.rescode == 0 && parentList.Count > 0)
+            if (cmd.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS && parentList.Count > 0)
             {
                 foreach (VNP_BASE_UNIT parent in parentList)
                 {
@@ -327,8 +327,8 @@ namespace TelvoDex
                 }
             }
             // This and the station cleanup above apply only when the delete succeeded.
-            List<VNP_BASE_UNIT> encoderCameraList = list.FindAll(obj => obj.type == (int)VNP_TYPE.VN_OBJ_CAMERA && obj.event_type == (uint)VNP_DEVICE.VNP_DT_IPCAMERA_ENCODER);
-            if (cmd.rescode == 0 && encoderCameraList.Count > 0)
+            List<VNP_BASE_UNIT> encoderCameraList = list.FindAll(obj => obj.type == (int)VNP_TYPE.VN_OBJ_CAMERA && obj.event_type == VNP_DEVICE.VNP_DT_IPCAMERA_ENCODER);
+            if (cmd.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS && encoderCameraList.Count > 0)
             {
                 foreach (VNP_BASE_UNIT camera in encoderCameraList)
                 {
@@ -337,8 +337,7 @@ namespace TelvoDex
                     {
                         // Each uint in camera_activate holds a camera uid, and a zero marks a slot
                         // with no camera.
-                        uint[] cameraList = nvr.camera_activate;
-                        int index = Array.FindIndex<uint>(cameraList, item => item == camera.uid);
+                        int index = Array.FindIndex<uint>(nvr.camera_activate, item => item == camera.uid);
                         if (index != -1)
                         {
                             // The slot is zeroed, not removed, so the array keeps its length and
@@ -348,7 +347,7 @@ namespace TelvoDex
                     }
                 }
             }
-            if (cmd.rescode == 0)
+            if (cmd.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS)
             {
                 // The local object list changes only on success, but the parsed list is returned
                 // as Data in every branch.
@@ -391,7 +390,7 @@ namespace TelvoDex
         {
             VNP_CMD_HEADER cmd = packet.PacketHeader;
             // Only a zero rescode produces a response here; any other code fires no event at all.
-            if (cmd.rescode == 0)
+            if (cmd.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS)
             {
                 List<VNP_BASE_UNIT> list = new List<VNP_BASE_UNIT>();
                 List<VideoInfo> vidInfos = new List<VideoInfo>();
@@ -403,9 +402,9 @@ namespace TelvoDex
                 {
                     foreach (VNP_BASE_UNIT camera in cameraList)
                     {
-                        if (camera.event_type != (int)VNP_DEVICE.VNP_DT_IPCAMERA &&
-                            camera.event_type != (int)VNP_DEVICE.VNP_DT_IPCAMERA_ENCODER &&
-                            camera.event_type == (int)VNP_DEVICE.VNP_DT_ASO)
+                        if (camera.event_type != VNP_DEVICE.VNP_DT_IPCAMERA &&
+                            camera.event_type != VNP_DEVICE.VNP_DT_IPCAMERA_ENCODER &&
+                            camera.event_type == VNP_DEVICE.VNP_DT_ASO)
                         {
                             int idx = GetObjectIndex(camera.uid, camera.type, camera.sub_type);
                             if (idx >= 0)

@@ -17,8 +17,8 @@ namespace TelvoDex
         /// <summary>
         /// Checks that a declared payload length fits in the bytes that follow the event header.
         /// The smaller of the stated stream length and the real buffer length is used, so a stream
-        /// length larger than the buffer cannot pass. Example: a 100-byte buffer with a 16-byte
-        /// header leaves 84, so a length of 84 passes and 85 fails.
+        /// length larger than the buffer cannot pass. Example: a 100-byte buffer with the 18-byte
+        /// header leaves 82, so a length of 82 passes and 83 fails.
         /// </summary>
         private static bool IsEventLengthValid(Packet<VNP_EVT_HEADER> pk, long length)
         {
@@ -101,7 +101,7 @@ namespace TelvoDex
                                     int idx = Array.FindIndex<UInt32>(nvr.camera_activate, item => item == camera.uid);
                                     if (idx == -1) continue;
 
-                                    nvr.camera_activate[idx] = (UInt32)0;
+                                    nvr.camera_activate[idx] = 0;
                                 }
                             }
                             // The cache is updated after the activation slots are cleared, and the
@@ -170,12 +170,8 @@ namespace TelvoDex
                                     List<VideoInfo> videoList = new List<VideoInfo>();
                                     ParseXmlList(ref list, ref videoList, pk.PacketStream, Marshal.SizeOf(typeof(VNP_EVT_HEADER)), pk.PacketStreamLength - Marshal.SizeOf(typeof(VNP_EVT_HEADER)));
 
-                                    // Only the first storage server and the first network storage
-                                    // entry in the message are looked at.
-                                    var nvrComp = list.Find(obj => (obj.type == VNP_BASE_UNIT.VNP_STORAGE_SERVER));
-                                    var networkStorageSystem = list.Find(obj => (obj.type == VNP_BASE_UNIT.VNP_NETWORK_STORAGE));
-
-                                    VNP_NVR nvr = nvrComp as VNP_NVR;
+                                    // Only the first storage server in the message is looked at.
+                                    VNP_NVR nvr = list.Find(obj => (obj.type == VNP_BASE_UNIT.VNP_STORAGE_SERVER)) as VNP_NVR;
                                     if (nvr != null)
                                     {
                                         // A camera's activate_index is its 1-based slot position
@@ -184,8 +180,7 @@ namespace TelvoDex
                                         // 255, and uids not in the cache are skipped.
                                         for (int i = 0; i < nvr.camera_activate.Length; i++)
                                         {
-							                uint camidx = (uint)nvr.camera_activate[i];
-                                            VNP_CAMERA camera = GetObject(camidx) as VNP_CAMERA;
+                                            VNP_CAMERA camera = GetObject(nvr.camera_activate[i]) as VNP_CAMERA;
                                             if (camera != null)
                                                 camera.activate_index = (byte)(i+1);
                                         }
@@ -207,7 +202,7 @@ namespace TelvoDex
                                             int idx = Array.FindIndex<UInt32>(camNvr.camera_activate, item => item == camera.uid);
                                             if (idx == -1) continue;
 
-                                            camNvr.camera_activate[idx] = (UInt32)0;
+                                            camNvr.camera_activate[idx] = 0;
                                         }
                                     }
 
@@ -265,9 +260,7 @@ namespace TelvoDex
                                     // The query is deferred, so each use re-runs the filter on the
                                     // parsed list.
                                     var email = list.Where(obj => obj.type == VNP_BASE_UNIT.VNP_EMAIL_CONFIGURATION);
-                                    var cnt = email.Count();
-
-                                    if (cnt > 0)
+                                    if (email.Count() > 0)
                                     {
                                         foreach (var item in email)
                                         {
@@ -301,7 +294,7 @@ namespace TelvoDex
                                     // parameters take a separate update path and return at once,
                                     // skipping the activation-slot clearing below. Other
                                     // parameters fall through to the general path.
-                                    if ((ushort)evt_hdr.reserved1 ==
+                                    if (evt_hdr.reserved1 ==
                                         (UInt16)VNPE_SUB_COMMAND_ID.CMD_SUB_RECORDING_STATUS)
                                     {
                                         switch ((VNPE_EVENT_PARAM)evt_hdr.reserved2)
@@ -316,7 +309,7 @@ namespace TelvoDex
                                                 }
                                         }
                                     }
-                                    else if ((ushort)evt_hdr.reserved1 == (UInt16)VNPE_SUB_COMMAND_ID.CMD_SUB_POLICY)
+                                    else if (evt_hdr.reserved1 == (UInt16)VNPE_SUB_COMMAND_ID.CMD_SUB_POLICY)
                                     {
                                         // The policy branch rewrites the cache under _thisLock.
                                         // Monitor.Enter with the ref flag, together with the
@@ -324,10 +317,10 @@ namespace TelvoDex
                                         // taken.
                                         List<VNP_BASE_UNIT> all_camera_list = list.FindAll(item => item.type == VNP_BASE_UNIT.VNP_CAMERA);
 
-                                        bool exist = false;
+                                        bool lockTaken = false;
                                         try
                                         {
-                                            Monitor.Enter(_thisLock, ref exist);
+                                            Monitor.Enter(_thisLock, ref lockTaken);
 
                                             foreach (VNP_BASE_UNIT camera in all_camera_list)
                                             {
@@ -361,11 +354,11 @@ namespace TelvoDex
                                         }
                                         finally
                                         {
-                                            if (exist)
+                                            if (lockTaken)
                                                 Monitor.Exit(_thisLock);
                                         }
                                     }
-                                    else if ((ushort)evt_hdr.reserved1 == (UInt16)VNPE_SUB_COMMAND_ID.CMD_SUB_EVENT_SOURCE)
+                                    else if (evt_hdr.reserved1 == (UInt16)VNPE_SUB_COMMAND_ID.CMD_SUB_EVENT_SOURCE)
                                     {
                                         // Event-source messages update the cache in a
                                         // sub-command-specific mode and skip the activation-slot
@@ -389,7 +382,7 @@ namespace TelvoDex
                                             int idx = Array.FindIndex<UInt32>(nvr.camera_activate, item => item == camera.uid);
                                             if (idx == -1) continue;
 
-                                            nvr.camera_activate[idx] = (UInt32)0;
+                                            nvr.camera_activate[idx] = 0;
                                         }
                                     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
+using TelvoDex.Common;
 using TelvoDex.Diagnostics;
 using TelvoDex.EventArgs;
 using TelvoDex.Network;
@@ -35,8 +36,7 @@ namespace TelvoDex
 
             XMLHelper xml = new XMLHelper("HEARTBEAT");
             xml.SetAttribute("heartbeat_time", (uint)Control.ConvertDateTimeToTimeT(DateTime.UtcNow));
-            byte[] bodyStream = xml.XmlToArray();
-            RequestXml(VNPE_COMMAND_ID.CMD_HEARTBEAT, bodyStream, Seq.Increment());
+            RequestXml(VNPE_COMMAND_ID.CMD_HEARTBEAT, xml.XmlToArray(), Seq.Increment());
         }
 
         private void OnResultToGetSetupAuth(Packet<VNP_CMD_HEADER> packet)
@@ -67,9 +67,9 @@ namespace TelvoDex
             VNP_CMD_HEADER cmd_header = packet.PacketHeader;
             if (cmd_header.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS)
             {
-                byte[] paylod = new byte[cmd_header.length];
-                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), paylod, 0, paylod.Length);
-                XMLHelper xml = new XMLHelper(paylod, 0);
+                byte[] payload = new byte[cmd_header.length];
+                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), payload, 0, payload.Length);
+                XMLHelper xml = new XMLHelper(payload, 0);
                 XMLHelper tz = xml.GetXmlByNames("TIMEZONE_INFO");
 
                 VNP_RES_TIMEZONE_INFO tz_info = tz.XmlToObj<VNP_RES_TIMEZONE_INFO>();                
@@ -88,14 +88,13 @@ namespace TelvoDex
                 SetTimer();
                 SessionID = cmd_header.session;
 
-                byte[] paylod = new byte[cmd_header.length];
-                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), paylod, 0, paylod.Length);
-                XMLHelper xml = new XMLHelper(paylod, 0);
+                byte[] payload = new byte[cmd_header.length];
+                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), payload, 0, payload.Length);
+                XMLHelper xml = new XMLHelper(payload, 0);
                 XMLHelper loginml = xml.GetXmlByNames("RES_LOGIN");
                 List<XMLHelper> macs = xml.GetXmlsByNames("MAC");
                 XMLHelper timezoneml = xml.GetXmlByNames("TIMEZONE");
-                List<XMLHelper> modelcaps = xml.GetXmlsByNames("MODEL_CAP");
-                List<XMLHelper> camera_groups = xml.GetXmlsByNames("USER_GROUP");
+                List<XMLHelper> user_groups = xml.GetXmlsByNames("USER_GROUP");
 
                 VNP_RES_LOGIN loginInfo = new VNP_RES_LOGIN();
                 loginInfo.id = loginml.GetAttribute("id");
@@ -114,10 +113,10 @@ namespace TelvoDex
                 VNP_RES_TIMEZONE_INFO timezone = timezoneml.XmlToObj<VNP_RES_TIMEZONE_INFO>();
 
                 authCamera.Clear();
-                foreach (XMLHelper camera_group in camera_groups){
-                    uint uid = Convert.ToUInt32(camera_group.GetAttribute("uid"));
+                foreach (XMLHelper user_group in user_groups){
+                    uint uid = Convert.ToUInt32(user_group.GetAttribute("uid"));
                     List<uint> cameras = new List<uint>();
-                    foreach (XMLHelper camera in camera_group.GetXmlsByNames("CAMERA")){
+                    foreach (XMLHelper camera in user_group.GetXmlsByNames("CAMERA")){
                         cameras.Add(ObjectByteArrayConverter.ToUInt32(camera.GetAttribute("uid")));
                     }
                     authCamera.Add(uid, cameras);
@@ -162,7 +161,6 @@ namespace TelvoDex
 
         private void OnResultToDisconnect(Packet<VNP_CMD_HEADER> packet)
         {
-            VNP_CMD_HEADER cmd_header = packet.PacketHeader;
             _socketConnection.Disconnect();
         }
 
@@ -176,7 +174,7 @@ namespace TelvoDex
                 {
                     ParseList(ref _objList, ref _videoInfoList, packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), packet.PacketStreamLength - Marshal.SizeOf(typeof(VNP_CMD_HEADER)));
 
-                    _objList.RemoveAll(item => ((item.status & 1024) != 0) && (item.type == 4));
+                    _objList.RemoveAll(item => ((item.status & VMSCommon.STAT_DEL_PHYSICALDEV_XML) != 0) && (item.type == VNP_BASE_UNIT.VNP_CAMERA));
 
                     resultList = new List<VNP_BASE_UNIT>(_objList);
                     
@@ -217,10 +215,10 @@ namespace TelvoDex
             VNP_CMD_HEADER cmd_header = packet.PacketHeader;
             if (cmd_header.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS)
             {
-                byte[] paylod = new byte[cmd_header.length];
-                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), paylod, 0, paylod.Length);
+                byte[] payload = new byte[cmd_header.length];
+                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), payload, 0, payload.Length);
                 
-                FireResponse(new DeviceEventArgs() { Seq = cmd_header.sequence, ResponseCode = ResponseCode.StorageServerAutoScan_OK, Data = paylod, Command = cmd_header.command, SubCommand = cmd_header.command_sub });
+                FireResponse(new DeviceEventArgs() { Seq = cmd_header.sequence, ResponseCode = ResponseCode.StorageServerAutoScan_OK, Data = payload, Command = cmd_header.command, SubCommand = cmd_header.command_sub });
             }
             else
                 FireResponse(new DeviceEventArgs() { Seq = cmd_header.sequence, ResponseCode = ResponseCode.StorageServerAutoScan_Failed, Command = cmd_header.command, SubCommand = cmd_header.command_sub });
@@ -253,9 +251,9 @@ namespace TelvoDex
             VNP_CMD_HEADER cmd_header = packet.PacketHeader;
             if (cmd_header.rescode == (int)VNPE_RESPONSE_CODE.RES_SUCCESS)
             {
-                byte[] paylod = new byte[cmd_header.length];
-                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), paylod, 0, paylod.Length);
-                XMLHelper xml = new XMLHelper(paylod, 0);
+                byte[] payload = new byte[cmd_header.length];
+                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), payload, 0, payload.Length);
+                XMLHelper xml = new XMLHelper(payload, 0);
                 VNP_CONFIG_IMPORT import_info = xml.GetXmlByNames("CONFIG_IMPORT").XmlToObj<VNP_CONFIG_IMPORT>();
                 FileTransfer import_fileTransfer = new FileTransfer() { progress = 100 };
                 VNP_BASE_UNIT unit = this.GetObject(import_info.oid);
@@ -265,9 +263,9 @@ namespace TelvoDex
             }
             else if (cmd_header.rescode == (int)VNPE_RESPONSE_CODE.RES_CONFIG_IMPORT_FAILED_INVALID_FILE)
             {
-                byte[] paylod = new byte[cmd_header.length];
-                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), paylod, 0, paylod.Length);
-                XMLHelper xml = new XMLHelper(paylod, 0);
+                byte[] payload = new byte[cmd_header.length];
+                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), payload, 0, payload.Length);
+                XMLHelper xml = new XMLHelper(payload, 0);
                 VNP_CONFIG_IMPORT import_info = xml.GetXmlByNames("CONFIG_IMPORT").XmlToObj<VNP_CONFIG_IMPORT>();
                 FileTransfer import_fileTransfer = new FileTransfer() { progress = import_info.progress };
                 VNP_BASE_UNIT unit = this.GetObject(import_info.oid);
@@ -277,9 +275,9 @@ namespace TelvoDex
             }
             else if (cmd_header.rescode == (int)VNPE_RESPONSE_CODE.RES_ACCOUNT_TRANSFER_IN_PROGRESS)
             {
-                byte[] paylod = new byte[cmd_header.length];
-                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), paylod, 0, paylod.Length);
-                XMLHelper xml = new XMLHelper(paylod, 0);
+                byte[] payload = new byte[cmd_header.length];
+                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), payload, 0, payload.Length);
+                XMLHelper xml = new XMLHelper(payload, 0);
                 VNP_CONFIG_IMPORT import_info = xml.GetXmlByNames("CONFIG_IMPORT").XmlToObj<VNP_CONFIG_IMPORT>();
                 FileTransfer import_fileTransfer = new FileTransfer() { progress = import_info.progress };
                 VNP_BASE_UNIT unit = this.GetObject(import_info.oid);
@@ -289,9 +287,9 @@ namespace TelvoDex
             }
             else if (cmd_header.rescode == (int)VNPE_RESPONSE_CODE.RES_CONFIG_IMPORT_SUCESS_BUT_NEED_REBOOT)
             {
-                byte[] paylod = new byte[cmd_header.length];
-                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), paylod, 0, paylod.Length);
-                XMLHelper xml = new XMLHelper(paylod, 0);
+                byte[] payload = new byte[cmd_header.length];
+                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), payload, 0, payload.Length);
+                XMLHelper xml = new XMLHelper(payload, 0);
                 VNP_CONFIG_IMPORT import_info = xml.GetXmlByNames("CONFIG_IMPORT").XmlToObj<VNP_CONFIG_IMPORT>();
                 FileTransfer import_fileTransfer = new FileTransfer() { progress = 100 };
                 VNP_BASE_UNIT unit = this.GetObject(import_info.oid);
@@ -301,9 +299,9 @@ namespace TelvoDex
             }
             else
             {
-                byte[] paylod = new byte[cmd_header.length];
-                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), paylod, 0, paylod.Length);
-                XMLHelper xml = new XMLHelper(paylod, 0);
+                byte[] payload = new byte[cmd_header.length];
+                Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_CMD_HEADER)), payload, 0, payload.Length);
+                XMLHelper xml = new XMLHelper(payload, 0);
                 VNP_CONFIG_IMPORT import_info = xml.GetXmlByNames("CONFIG_IMPORT").XmlToObj<VNP_CONFIG_IMPORT>();
                 FileTransfer import_fileTransfer = new FileTransfer() { progress = import_info.progress };
                 VNP_BASE_UNIT unit = this.GetObject(import_info.oid);
@@ -333,13 +331,9 @@ namespace TelvoDex
                     FireResponse(new DeviceEventArgs() { Seq = cmd_header.sequence, ResponseCode = ResponseCode.ConfigExport_Failed, Data = failed_fileTransfer, Command = cmd_header.command, SubCommand = cmd_header.command_sub });
                     return;
                 }
-                byte[] paylod = new byte[export_info.file_size];
-                Array.Copy(packet.PacketStream, packet.PacketStreamLength - (int)export_info.file_size, paylod, 0, paylod.Length);
-                FileTransfer export_fileTransfer = new FileTransfer() { progress = 100 };
-                VNP_BASE_UNIT unit = this.GetObject(export_info.oid);
-                if (unit != null)
-                    export_fileTransfer.uid = unit.uid;
-                FireResponse(new DeviceEventArgs() { Seq = cmd_header.sequence, ResponseCode = ResponseCode.ConfigExport_OK, Data = paylod, Command = cmd_header.command, SubCommand = cmd_header.command_sub });
+                byte[] payload = new byte[export_info.file_size];
+                Array.Copy(packet.PacketStream, packet.PacketStreamLength - (int)export_info.file_size, payload, 0, payload.Length);
+                FireResponse(new DeviceEventArgs() { Seq = cmd_header.sequence, ResponseCode = ResponseCode.ConfigExport_OK, Data = payload, Command = cmd_header.command, SubCommand = cmd_header.command_sub });
             }
             else if (cmd_header.rescode == (int)VNPE_RESPONSE_CODE.RES_ACCOUNT_TRANSFER_IN_PROGRESS)
             {

@@ -17,11 +17,6 @@ namespace TelvoDex
     /// </summary>
     internal sealed partial class MasterControlSession : ControlSession
     {
-        #region ::Fields
-
-
-        #endregion ::Fields
-
         #region ::Packet handlers::
 
         private void OnResponse(StateObject state)
@@ -287,10 +282,9 @@ namespace TelvoDex
                         int vmRHeaderSize = Marshal.SizeOf(typeof(VNP_CMD_HEADER));
                         // Payload length is bounded by both the declared stream length and the
                         // real buffer length, minus the header, and clamped at zero. For a
-                        // 100-byte buffer, a stream length of 120 and a 40-byte header, 60 bytes
+                        // 100-byte buffer, a stream length of 120 and the 20-byte header, 80 bytes
                         // are available.
-                        int vmRAvailable = Math.Max(0, Math.Min(incomingPacket.PacketStreamLength, incomingPacket.PacketStream.Length) - vmRHeaderSize);
-                        int vmRLength = vmRAvailable;
+                        int vmRLength = Math.Max(0, Math.Min(incomingPacket.PacketStreamLength, incomingPacket.PacketStream.Length) - vmRHeaderSize);
                         // The header length can only shrink the copy, never grow it, so a header
                         // that claims more than arrived cannot make Array.Copy read past the
                         // buffer. A negative header length is ignored and the available size is

@@ -82,8 +82,8 @@ namespace TelvoDex
             reqLogin.SetAttribute("password", Password);
             reqLogin.SetAttribute("ip_addr", Address);
             reqLogin.SetAttribute("mode", (short)(byte)ClientMode);
-            reqLogin.SetAttribute("com_majorversion", (short)(byte)TelvoDexInfo.com_majorversion);
-            reqLogin.SetAttribute("com_minorversion", (short)(byte)TelvoDexInfo.com_minorversion);
+            reqLogin.SetAttribute("com_majorversion", (short)TelvoDexInfo.com_majorversion);
+            reqLogin.SetAttribute("com_minorversion", (short)TelvoDexInfo.com_minorversion);
 
             VNP_CMD_HEADER reqLoginHeader = new VNP_CMD_HEADER()
             {
@@ -274,11 +274,6 @@ namespace TelvoDex
 
         private void OnSend(StateObject state)
         {
-            Packet<VNP_CMD_HEADER> packet = state.Packet as Packet<VNP_CMD_HEADER>;
-            if (packet != null)
-            {
-                VNP_CMD_HEADER header = packet.PacketHeader;
-            }  
         }
     }
 }
