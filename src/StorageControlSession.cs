@@ -40,7 +40,6 @@ namespace TelvoDex
         public StorageControlSession(string address, int port, string userID, string password, VNPE_MODE clientMode) 
             : base(address, port, userID, password)
         {
-            this.Address = address;
             this.ClientMode = clientMode;
 
             if (null == _socketConnection)
@@ -104,8 +103,8 @@ namespace TelvoDex
             xmlHelper.SetAttribute("password", Password);
             xmlHelper.SetAttribute("ip_addr", Address);
             xmlHelper.SetAttribute("mode", (short)(byte)this.ClientMode);
-            xmlHelper.SetAttribute("com_majorversion", (short)(byte)TelvoDexInfo.com_majorversion);
-            xmlHelper.SetAttribute("com_minorversion", (short)(byte)TelvoDexInfo.com_minorversion);
+            xmlHelper.SetAttribute("com_majorversion", (short)TelvoDexInfo.com_majorversion);
+            xmlHelper.SetAttribute("com_minorversion", (short)TelvoDexInfo.com_minorversion);
             byte[] body = xmlHelper.XmlToArray();
 
             VNP_CMD_HEADER header = new VNP_CMD_HEADER();
@@ -125,7 +124,7 @@ namespace TelvoDex
 
             header.majorversion = 2;
             header.minorversion = 0;
-            header.type = 1;
+            header.type = VNPE_CMD_TYPE.VNPE_CMD_REQUEST;
             header.command = (byte)VNPE_COMMAND_ID.CMD_MEDIA_INFO;
             header.length = 0;
             header.session = SessionID;
@@ -151,12 +150,12 @@ namespace TelvoDex
             SolralixDebug.WriteLine("++2++ [" + Address + ":" + Port + "]   Req.SCS : cmd = " + cmdID + ", seq = " + seq);
         }
 
-        public void RequestXml(VNPE_COMMAND_ID cmdID, byte vnpe_sub_command_id,UInt16 seq)
+        public void RequestXml(VNPE_COMMAND_ID cmdID, byte subCmdID,UInt16 seq)
         {
             VNP_CMD_HEADER header = new VNP_CMD_HEADER();
 
             header.command = (byte)cmdID;
-            header.command_sub = vnpe_sub_command_id;
+            header.command_sub = subCmdID;
             header.session = SessionID;
             header.sequence = seq;
             header.reserved2 = 1;
@@ -314,12 +313,6 @@ namespace TelvoDex
         }
         private void OnSend(StateObject state)
         {
-            Packet<VNP_CMD_HEADER> headerPacket = state.Packet as Packet<VNP_CMD_HEADER>;
-
-            if (null != headerPacket)
-            {
-                VNP_CMD_HEADER packetHeader = headerPacket.PacketHeader;
-            }
         }
         private void OnResponse(StateObject state)
         {
@@ -477,7 +470,7 @@ namespace TelvoDex
 
             DeviceEventArgs args = new DeviceEventArgs();
             args.Seq = packetHeader.sequence;
-            args.ResponseCode = packetHeader.rescode == 0 ? ResponseCode.Ptz_Set_Pos_Speed_Focus_Ok : ResponseCode.Ptz_Set_Pos_Speed_Focus_Failed;
+            args.ResponseCode = packetHeader.rescode == (ushort)VNPE_RESPONSE_CODE.RES_SUCCESS ? ResponseCode.Ptz_Set_Pos_Speed_Focus_Ok : ResponseCode.Ptz_Set_Pos_Speed_Focus_Failed;
             args.Data = pos;
 
             this.FireResponse(args);
@@ -499,7 +492,7 @@ namespace TelvoDex
 
             DeviceEventArgs args = new DeviceEventArgs();
             args.Seq = packetHeader.sequence;
-            args.ResponseCode = packetHeader.rescode == 0 ? ResponseCode.Ptz_Get_Pos_Speed_Focus_Ok : ResponseCode.Ptz_Get_Pos_Speed_Focus_Failed;
+            args.ResponseCode = packetHeader.rescode == (ushort)VNPE_RESPONSE_CODE.RES_SUCCESS ? ResponseCode.Ptz_Get_Pos_Speed_Focus_Ok : ResponseCode.Ptz_Get_Pos_Speed_Focus_Failed;
             args.Data = pos;
 
             this.FireResponse(args);
@@ -586,20 +579,20 @@ namespace TelvoDex
                         {
                             break;
                         }
-                        XMLHelper wsRECORDS = helper.GetXmlByNames("DEVICE_AUTO_SCAN");
+                        XMLHelper wsAUTO_SCAN = helper.GetXmlByNames("DEVICE_AUTO_SCAN");
 
                         VNP_DEVICE_AUTOSCAN_EVENT evt = new VNP_DEVICE_AUTOSCAN_EVENT();
-                        evt.port = ObjectByteArrayConverter.ToUInt16(wsRECORDS.GetAttribute("port"));
-                        evt.http_port = ObjectByteArrayConverter.ToUInt16(wsRECORDS.GetAttribute("http_port"));
+                        evt.port = ObjectByteArrayConverter.ToUInt16(wsAUTO_SCAN.GetAttribute("port"));
+                        evt.http_port = ObjectByteArrayConverter.ToUInt16(wsAUTO_SCAN.GetAttribute("http_port"));
 
-                        ObjectByteArrayConverter.SetString(evt.mac_addr, wsRECORDS.GetAttribute("mac"));
-                        ObjectByteArrayConverter.SetString(evt.ip_addr, wsRECORDS.GetAttribute("ip"));
-                        ObjectByteArrayConverter.SetString(evt.subnet_addr, wsRECORDS.GetAttribute("subnet"));
-                        ObjectByteArrayConverter.SetString(evt.gateway_addr, wsRECORDS.GetAttribute("gateway"));
-                        ObjectByteArrayConverter.SetString(evt.model_name, wsRECORDS.GetAttribute("model_name"));
-                        ObjectByteArrayConverter.SetString(evt.vendor_name, wsRECORDS.GetAttribute("vendor_name"));
-                        ObjectByteArrayConverter.SetString(evt.device_name, wsRECORDS.GetAttribute("device_name"));
-                        ObjectByteArrayConverter.SetString(evt.model_type, wsRECORDS.GetAttribute("model_type"));
+                        ObjectByteArrayConverter.SetString(evt.mac_addr, wsAUTO_SCAN.GetAttribute("mac"));
+                        ObjectByteArrayConverter.SetString(evt.ip_addr, wsAUTO_SCAN.GetAttribute("ip"));
+                        ObjectByteArrayConverter.SetString(evt.subnet_addr, wsAUTO_SCAN.GetAttribute("subnet"));
+                        ObjectByteArrayConverter.SetString(evt.gateway_addr, wsAUTO_SCAN.GetAttribute("gateway"));
+                        ObjectByteArrayConverter.SetString(evt.model_name, wsAUTO_SCAN.GetAttribute("model_name"));
+                        ObjectByteArrayConverter.SetString(evt.vendor_name, wsAUTO_SCAN.GetAttribute("vendor_name"));
+                        ObjectByteArrayConverter.SetString(evt.device_name, wsAUTO_SCAN.GetAttribute("device_name"));
+                        ObjectByteArrayConverter.SetString(evt.model_type, wsAUTO_SCAN.GetAttribute("model_type"));
                         
                         DeviceEventArgs args = new DeviceEventArgs();
                         args.EventCode = EventCode.DeviceAutoScan;
@@ -616,20 +609,20 @@ namespace TelvoDex
                         byte[] body = new byte[packetHeader.length];
                         Array.Copy(packet.PacketStream, Marshal.SizeOf(typeof(VNP_EVT_HEADER)), body, 0, body.Length);
                         XMLHelper helper = new XMLHelper(body,0);
-                        XMLHelper wsRECORDS = helper.GetXmlByNames("DEVICE_IPINSTALL");
+                        XMLHelper wsIPINSTALL = helper.GetXmlByNames("DEVICE_IPINSTALL");
 
                         VNP_DEVICE_IPINSTALL evt = new VNP_DEVICE_IPINSTALL();
-                        evt.port = ObjectByteArrayConverter.ToUInt16(wsRECORDS.GetAttribute("port"));
-                        evt.http_port = ObjectByteArrayConverter.ToUInt16(wsRECORDS.GetAttribute("http_port"));
-                        evt.res = ObjectByteArrayConverter.ToInt32(wsRECORDS.GetAttribute("res"));
+                        evt.port = ObjectByteArrayConverter.ToUInt16(wsIPINSTALL.GetAttribute("port"));
+                        evt.http_port = ObjectByteArrayConverter.ToUInt16(wsIPINSTALL.GetAttribute("http_port"));
+                        evt.res = ObjectByteArrayConverter.ToInt32(wsIPINSTALL.GetAttribute("res"));
 
-                        ObjectByteArrayConverter.SetString(evt.mac_addr, wsRECORDS.GetAttribute("mac"));
-                        ObjectByteArrayConverter.SetString(evt.ip_addr, wsRECORDS.GetAttribute("ip"));
-                        ObjectByteArrayConverter.SetString(evt.subnet_addr, wsRECORDS.GetAttribute("subnet"));
-                        ObjectByteArrayConverter.SetString(evt.gateway_addr, wsRECORDS.GetAttribute("gateway"));
-                        ObjectByteArrayConverter.SetString(evt.model_name, wsRECORDS.GetAttribute("model_name"));
-                        ObjectByteArrayConverter.SetString(evt.vendor_name, wsRECORDS.GetAttribute("vendor_name"));
-                        ObjectByteArrayConverter.SetString(evt.device_name, wsRECORDS.GetAttribute("device_name"));
+                        ObjectByteArrayConverter.SetString(evt.mac_addr, wsIPINSTALL.GetAttribute("mac"));
+                        ObjectByteArrayConverter.SetString(evt.ip_addr, wsIPINSTALL.GetAttribute("ip"));
+                        ObjectByteArrayConverter.SetString(evt.subnet_addr, wsIPINSTALL.GetAttribute("subnet"));
+                        ObjectByteArrayConverter.SetString(evt.gateway_addr, wsIPINSTALL.GetAttribute("gateway"));
+                        ObjectByteArrayConverter.SetString(evt.model_name, wsIPINSTALL.GetAttribute("model_name"));
+                        ObjectByteArrayConverter.SetString(evt.vendor_name, wsIPINSTALL.GetAttribute("vendor_name"));
+                        ObjectByteArrayConverter.SetString(evt.device_name, wsIPINSTALL.GetAttribute("device_name"));
 
                         DeviceEventArgs args = new DeviceEventArgs();
                         args.EventCode = EventCode.DeviceIpInstall;
@@ -742,18 +735,18 @@ namespace TelvoDex
                             int nBlobWidth = ObjectByteArrayConverter.ToInt32(helper_SIZE_OBJ[i].GetAttribute("blob_width"));
                             int nBlobHeight = ObjectByteArrayConverter.ToInt32(helper_SIZE_OBJ[i].GetAttribute("blob_height"));
 
-                            VNP_IV_RULE_SIZEOBJECT tempObj = null;
+                            VNP_IV_RULE_SIZEOBJECT sizeObj = null;
 
-                            if (i == 0) tempObj = evt.IVSizeObject1;
-                            else if (i == 1) tempObj = evt.IVSizeObject2;
+                            if (i == 0) sizeObj = evt.IVSizeObject1;
+                            else if (i == 1) sizeObj = evt.IVSizeObject2;
 
-                            if (tempObj != null)
+                            if (sizeObj != null)
                             {
-                                tempObj.bEnable = nEnable;
-                                tempObj.nType = nType;
-                                tempObj.nSizeFilterType = nSizeFilterType;
-                                tempObj.nBlobWidth = nBlobWidth;
-                                tempObj.nBlobHeight = nBlobHeight;
+                                sizeObj.bEnable = nEnable;
+                                sizeObj.nType = nType;
+                                sizeObj.nSizeFilterType = nSizeFilterType;
+                                sizeObj.nBlobWidth = nBlobWidth;
+                                sizeObj.nBlobHeight = nBlobHeight;
                             }
                         }
 
@@ -863,16 +856,16 @@ namespace TelvoDex
         protected override void OnTimer(object sender)
         {
             uint currentTick = Control.GetTickCount();
-            uint sendTimeOut = Control.GetTickDiff (this.GetLastSentTick(), Control.GetTickCount());
-            uint recvTimeOut = Control.GetTickDiff(this.GetLastRecvTick(), currentTick);
+            uint sendDiffTick = Control.GetTickDiff (this.GetLastSentTick(), Control.GetTickCount());
+            uint recvDiffTick = Control.GetTickDiff(this.GetLastRecvTick(), currentTick);
 
-            if(recvTimeOut > 35000)		// storage는 35초 이상은 강제 disconnect
+            if(recvDiffTick > 35000)		// storage는 35초 이상은 강제 disconnect
             {
-                SolralixDebug.WriteLine(String.Format("[ERROR] StorageControlSession OnTimer() : TIMEOUT STORAGE SERVER [IP({0}) PORT({1})],TIME DIFF({2}) , Socket Disconnect", this.Address, this.Port, recvTimeOut));
+                SolralixDebug.WriteLine(String.Format("[ERROR] StorageControlSession OnTimer() : TIMEOUT STORAGE SERVER [IP({0}) PORT({1})],TIME DIFF({2}) , Socket Disconnect", this.Address, this.Port, recvDiffTick));
                 _socketConnection.Disconnect();
                 return;
             }
-            if(sendTimeOut < 5000)
+            if(sendDiffTick < 5000)
                 return;
 
             this.UpdateLastSentTick();
@@ -934,8 +927,6 @@ namespace TelvoDex
 
         private void OnResultToDisconnect(Packet<VNP_CMD_HEADER> packet)
         {
-            VNP_CMD_HEADER packetHeader = packet.PacketHeader;
-
             _socketConnection.Disconnect();
         }
 
@@ -957,7 +948,7 @@ namespace TelvoDex
                 else if(info.protocol == (byte)VNPE_PROTOCOL_TYPE.PROTOCOL_MULTICAST)
                 {
                     LiveMediaProtocol = info.protocol;
-                    SearchMediaProtocol = (int)VNPE_PROTOCOL_TYPE.PROTOCOL_UDP;
+                    SearchMediaProtocol = (byte)VNPE_PROTOCOL_TYPE.PROTOCOL_UDP;
                 }
                 FireResponse(new DeviceEventArgs 
                 {
@@ -1089,7 +1080,6 @@ namespace TelvoDex
 
             DeviceEventArgs args = new DeviceEventArgs();
             args.Seq = packetHeader.sequence;
-            args.ResponseCode = ResponseCode.StartRecording_OK;
             args.Data = record;
             args.Command = packetHeader.command;
             args.SubCommand = packetHeader.command_sub;
@@ -1128,7 +1118,7 @@ namespace TelvoDex
                 {
                     Seq = packetHeader.sequence,
                     ResponseCode = ResponseCode.SearchAuthority_OK,
-                    Data = packetHeader.command_sub == (byte)VNPE_SUB_COMMAND_ID.CMD_DATA_SEARCH_TOKEN_READ ? true : false,
+                    Data = packetHeader.command_sub == (byte)VNPE_SUB_COMMAND_ID.CMD_DATA_SEARCH_TOKEN_READ,
                     Command = packetHeader.command,
                     SubCommand = packetHeader.command_sub
                 });
@@ -1139,7 +1129,7 @@ namespace TelvoDex
                 {
                     Seq = packetHeader.sequence,
                     ResponseCode = ResponseCode.SearchAuthority_Already_Existed,
-                    Data = packetHeader.command_sub == (byte)VNPE_SUB_COMMAND_ID.CMD_DATA_SEARCH_TOKEN_READ ? true : false,
+                    Data = packetHeader.command_sub == (byte)VNPE_SUB_COMMAND_ID.CMD_DATA_SEARCH_TOKEN_READ,
                     Command = packetHeader.command,
                     SubCommand = packetHeader.command_sub
                 });
@@ -1150,7 +1140,7 @@ namespace TelvoDex
                 {
                     Seq = packetHeader.sequence,
                     ResponseCode = ResponseCode.SearchAuthority_Failed,
-                    Data = packetHeader.command_sub == (byte)VNPE_SUB_COMMAND_ID.CMD_DATA_SEARCH_TOKEN_READ ? true : false,
+                    Data = packetHeader.command_sub == (byte)VNPE_SUB_COMMAND_ID.CMD_DATA_SEARCH_TOKEN_READ,
                     Command = packetHeader.command,
                     SubCommand = packetHeader.command_sub
                 });
@@ -1380,9 +1370,6 @@ namespace TelvoDex
 
         private void OnResultToHeartbeat(Packet<VNP_CMD_HEADER> packet)
         {
-            VNP_CMD_HEADER packetHeader = packet.PacketHeader;
-            byte command = packetHeader.command;
-
         }
         
         private void OnResultToRequestGetIVRule(Packet<VNP_CMD_HEADER> packet)
@@ -1428,18 +1415,18 @@ namespace TelvoDex
                     lineObject.nID = nID;
                     lineObject.nType = nType;
                     
-                    List<XMLHelper> helperLineObjSs = helperLineObjs[i].GetXmlsByNames("STATUS");
-                    for (int j = 0; j < helperLineObjSs.Count && j < lineObject.nStatus.Length; j++)
+                    List<XMLHelper> helperLineObjStatus = helperLineObjs[i].GetXmlsByNames("STATUS");
+                    for (int j = 0; j < helperLineObjStatus.Count && j < lineObject.nStatus.Length; j++)
                     {
-                        lineObject.nStatus[j] = ObjectByteArrayConverter.ToInt32(helperLineObjSs[j].GetAttribute("status"));
+                        lineObject.nStatus[j] = ObjectByteArrayConverter.ToInt32(helperLineObjStatus[j].GetAttribute("status"));
                     }
                     
-                    List<XMLHelper> helperLineObjPs = helperLineObjs[i].GetXmlsByNames("POINT");
-                    lineObject.nPointCnt = Math.Min(helperLineObjPs.Count, Math.Min(lineObject.nX.Length, lineObject.nY.Length));
+                    List<XMLHelper> helperLineObjPoints = helperLineObjs[i].GetXmlsByNames("POINT");
+                    lineObject.nPointCnt = Math.Min(helperLineObjPoints.Count, Math.Min(lineObject.nX.Length, lineObject.nY.Length));
                     for (int j = 0; j < lineObject.nPointCnt; j++)
                     {
-                        lineObject.nX[j] = ObjectByteArrayConverter.ToInt32(helperLineObjPs[j].GetAttribute("x"));
-                        lineObject.nY[j] = ObjectByteArrayConverter.ToInt32(helperLineObjPs[j].GetAttribute("y"));
+                        lineObject.nX[j] = ObjectByteArrayConverter.ToInt32(helperLineObjPoints[j].GetAttribute("x"));
+                        lineObject.nY[j] = ObjectByteArrayConverter.ToInt32(helperLineObjPoints[j].GetAttribute("y"));
                     }
                 }
             }
@@ -1463,18 +1450,18 @@ namespace TelvoDex
                     areaObject.bEnable = nEnable;
                     areaObject.nID = nID;
                     areaObject.nType = nType;
-                    List<XMLHelper> helperAreaObjSs = helperAreaObjs[i].GetXmlsByNames("STATUS");
-                    for (int j = 0; j < helperAreaObjSs.Count && j < areaObject.nStatus.Length; j++)
+                    List<XMLHelper> helperAreaObjStatus = helperAreaObjs[i].GetXmlsByNames("STATUS");
+                    for (int j = 0; j < helperAreaObjStatus.Count && j < areaObject.nStatus.Length; j++)
                     {
-                        areaObject.nStatus[j] = ObjectByteArrayConverter.ToInt32(helperAreaObjSs[j].GetAttribute("status"));
+                        areaObject.nStatus[j] = ObjectByteArrayConverter.ToInt32(helperAreaObjStatus[j].GetAttribute("status"));
                     }
                     
-                    List<XMLHelper> helperAreaObjPs = helperAreaObjs[i].GetXmlsByNames("POINT");
-                    areaObject.nPointCnt = Math.Min(helperAreaObjPs.Count, Math.Min(areaObject.nX.Length, areaObject.nY.Length));
+                    List<XMLHelper> helperAreaObjPoints = helperAreaObjs[i].GetXmlsByNames("POINT");
+                    areaObject.nPointCnt = Math.Min(helperAreaObjPoints.Count, Math.Min(areaObject.nX.Length, areaObject.nY.Length));
                     for (int j = 0; j < areaObject.nPointCnt; j++)
                     {
-                        areaObject.nX[j] = ObjectByteArrayConverter.ToInt32(helperAreaObjPs[j].GetAttribute("x"));
-                        areaObject.nY[j] = ObjectByteArrayConverter.ToInt32(helperAreaObjPs[j].GetAttribute("y"));
+                        areaObject.nX[j] = ObjectByteArrayConverter.ToInt32(helperAreaObjPoints[j].GetAttribute("x"));
+                        areaObject.nY[j] = ObjectByteArrayConverter.ToInt32(helperAreaObjPoints[j].GetAttribute("y"));
                     }
                 }
             }
@@ -1488,18 +1475,18 @@ namespace TelvoDex
                 int nBlobWidth = ObjectByteArrayConverter.ToInt32(helperSizeObjs[i].GetAttribute("blob_width"));
                 int nBlobHeight = ObjectByteArrayConverter.ToInt32(helperSizeObjs[i].GetAttribute("blob_height"));
                 
-                VNP_IV_RULE_SIZEOBJECT tempObj = null;
+                VNP_IV_RULE_SIZEOBJECT sizeObject = null;
                 
-                if (i == 0) tempObj = ivRuleInfo.IVSizeObject1;
-                else if (i == 1) tempObj = ivRuleInfo.IVSizeObject2;
+                if (i == 0) sizeObject = ivRuleInfo.IVSizeObject1;
+                else if (i == 1) sizeObject = ivRuleInfo.IVSizeObject2;
                 
-                if (tempObj != null)
+                if (sizeObject != null)
                 {
-                    tempObj.bEnable = nEnable;
-                    tempObj.nType = nType;
-                    tempObj.nSizeFilterType = nSizeFilterType;
-                    tempObj.nBlobWidth = nBlobWidth;
-                    tempObj.nBlobHeight = nBlobHeight;
+                    sizeObject.bEnable = nEnable;
+                    sizeObject.nType = nType;
+                    sizeObject.nSizeFilterType = nSizeFilterType;
+                    sizeObject.nBlobWidth = nBlobWidth;
+                    sizeObject.nBlobHeight = nBlobHeight;
                 }
             }
 
@@ -1520,20 +1507,19 @@ namespace TelvoDex
             XMLHelper helper = new XMLHelper(data, 0);
 
             XMLHelper wsOVERLAP_TRACK = helper.GetXmlByNames("OVERLAP_TRACK");
-            IEnumerable<XMLHelper> wsTRACKS = wsOVERLAP_TRACK.GetXmlsByNames("TRACK");
-            var list = new List<XMLHelper>(wsTRACKS);
+            List<XMLHelper> tracks = wsOVERLAP_TRACK.GetXmlsByNames("TRACK");
 
             VNP_OVERLAP_TRACK track = new VNP_OVERLAP_TRACK();
-            var track_num = Math.Min(list.Count, track.m_nTrackValue.Length);
+            var track_num = Math.Min(tracks.Count, track.m_nTrackValue.Length);
             track.m_nTrack = (uint)track_num;
             for(int i=0; i<track_num; i++)
             {
-                track.m_nTrackValue[i] = Convert.ToUInt32(list[i].GetAttribute("value"));
+                track.m_nTrackValue[i] = Convert.ToUInt32(tracks[i].GetAttribute("value"));
             }
 
             DeviceEventArgs args = new DeviceEventArgs();
             args.Seq = packetHeader.sequence;
-            args.ResponseCode = packetHeader.rescode == 0 ? ResponseCode.Overlap_Track_Get_OK : ResponseCode.Overlap_Track_Get_Failed;
+            args.ResponseCode = packetHeader.rescode == (ushort)VNPE_RESPONSE_CODE.RES_SUCCESS ? ResponseCode.Overlap_Track_Get_OK : ResponseCode.Overlap_Track_Get_Failed;
             args.Data = track;
 
             this.FireResponse(args);
@@ -1553,7 +1539,7 @@ namespace TelvoDex
 
             DeviceEventArgs args = new DeviceEventArgs();
             args.Seq = packetHeader.sequence;
-            args.ResponseCode = packetHeader.rescode == 0 ? ResponseCode.Ptz_Set_Pos_Ok : ResponseCode.Ptz_Set_Pos_Failed;
+            args.ResponseCode = packetHeader.rescode == (ushort)VNPE_RESPONSE_CODE.RES_SUCCESS ? ResponseCode.Ptz_Set_Pos_Ok : ResponseCode.Ptz_Set_Pos_Failed;
             args.Data = pos;
 
             this.FireResponse(args);
@@ -1574,7 +1560,7 @@ namespace TelvoDex
 
             DeviceEventArgs args = new DeviceEventArgs();
             args.Seq = packetHeader.sequence;
-            args.ResponseCode = packetHeader.rescode == 0 ? ResponseCode.Ptz_Get_Pos_Ok : ResponseCode.Ptz_Get_Pos_Failed;
+            args.ResponseCode = packetHeader.rescode == (ushort)VNPE_RESPONSE_CODE.RES_SUCCESS ? ResponseCode.Ptz_Get_Pos_Ok : ResponseCode.Ptz_Get_Pos_Failed;
             args.Data = pos;
 
             this.FireResponse(args);
@@ -1595,7 +1581,7 @@ namespace TelvoDex
 
             DeviceEventArgs args = new DeviceEventArgs();
             args.Seq = packetHeader.sequence;
-            args.ResponseCode = packetHeader.rescode == 0 ? ResponseCode.Ptz_Set_Pos_Speed_Ok : ResponseCode.Ptz_Set_Pos_Speed_Failed;
+            args.ResponseCode = packetHeader.rescode == (ushort)VNPE_RESPONSE_CODE.RES_SUCCESS ? ResponseCode.Ptz_Set_Pos_Speed_Ok : ResponseCode.Ptz_Set_Pos_Speed_Failed;
             args.Data = pos;
 
             this.FireResponse(args);
@@ -1616,7 +1602,7 @@ namespace TelvoDex
 
             DeviceEventArgs args = new DeviceEventArgs();
             args.Seq = packetHeader.sequence;
-            args.ResponseCode = packetHeader.rescode == 0 ? ResponseCode.Ptz_Get_Pos_Speed_Ok : ResponseCode.Ptz_Get_Pos_Speed_Failed;
+            args.ResponseCode = packetHeader.rescode == (ushort)VNPE_RESPONSE_CODE.RES_SUCCESS ? ResponseCode.Ptz_Get_Pos_Speed_Ok : ResponseCode.Ptz_Get_Pos_Speed_Failed;
             args.Data = pos;
 
             this.FireResponse(args);
@@ -1663,18 +1649,18 @@ namespace TelvoDex
                 if(wsSNMP_INFO != null)
                 {
                     IEnumerable<XMLHelper> wsSNMP_DATA = wsSNMP_INFO.GetXmlsByNames("SNMP_DATA");
-                    foreach (XMLHelper _DATA in wsSNMP_DATA)
+                    foreach (XMLHelper wsData in wsSNMP_DATA)
                     {
-                        VNP_SNMP_DATA _snmpData = new VNP_SNMP_DATA();
+                        VNP_SNMP_DATA snmpData = new VNP_SNMP_DATA();
 
-                        _snmpData.m_nBPS = Convert.ToDouble(_DATA.GetAttribute("bps"));
-                        _snmpData.m_nCPU = Convert.ToDouble(_DATA.GetAttribute("cpu"));
-                        _snmpData.m_nHDD = Convert.ToDouble(_DATA.GetAttribute("hdd"));
-                        _snmpData.m_nMemory = Convert.ToDouble(_DATA.GetAttribute("memory"));
-                        _snmpData.m_nUID = ObjectByteArrayConverter.ToUInt32(_DATA.GetAttribute("uid"));
-                        _snmpData.m_nResCode = ObjectByteArrayConverter.ToInt32(_DATA.GetAttribute("rescode"));
+                        snmpData.m_nBPS = Convert.ToDouble(wsData.GetAttribute("bps"));
+                        snmpData.m_nCPU = Convert.ToDouble(wsData.GetAttribute("cpu"));
+                        snmpData.m_nHDD = Convert.ToDouble(wsData.GetAttribute("hdd"));
+                        snmpData.m_nMemory = Convert.ToDouble(wsData.GetAttribute("memory"));
+                        snmpData.m_nUID = ObjectByteArrayConverter.ToUInt32(wsData.GetAttribute("uid"));
+                        snmpData.m_nResCode = ObjectByteArrayConverter.ToInt32(wsData.GetAttribute("rescode"));
 
-                        info.m_lstSnmpData.Add(_snmpData);
+                        info.m_lstSnmpData.Add(snmpData);
                     }
                 }
             }
