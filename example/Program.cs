@@ -65,7 +65,7 @@ namespace Example
             }
 
             const uint mediaID = 1;
-            telvoDex.RequestMediaOpen(GroupID, mediaID, cameras[0].uid, 0, 1, 0, 0, 0, 0, false, 0, 2);
+            telvoDex.RequestMediaOpen(GroupID, mediaID, cameras[0].uid, 0, (int)VNP_MREQ_MTYPE.MREQ_LIVE, 0, 0, 0, 0, false, 0, 2);
             responses.WaitFor(ResponseCode.MediaOpen_OK);
             enoughFrames.WaitOne(10000);
 

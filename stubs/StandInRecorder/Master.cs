@@ -26,9 +26,6 @@ namespace StandInRecorder
     /// </summary>
     public partial class Recorder
     {
-        const int ObjectNotExist = 2;
-        const int ParameterInvalid = 772;
-
         void OnMaster(Client client, VNP_CMD_HEADER header, byte[] body)
         {
             switch ((VNPE_COMMAND_ID)header.command)
@@ -73,7 +70,7 @@ namespace StandInRecorder
             VNPE_SUB_COMMAND_ID sub = (VNPE_SUB_COMMAND_ID)header.command_sub;
             XElement request = command == VNPE_COMMAND_ID.CMD_UPDATE_OBJECT && header.reserved2 == 0 ? FromStruct(sub, body) : Parse(body);
             List<XElement> changed = new List<XElement>();
-            int rescode = request == null ? ParameterInvalid : 0;
+            int rescode = request == null ? (int)VNP_RES_CODE.PASS_WP : 0;
 
             XElement announce;
             XElement reply;
@@ -84,7 +81,7 @@ namespace StandInRecorder
                 {
                     XElement stored = Stored((string)request.Attribute("uid"), (string)request.Attribute("type"));
                     if (stored == null)
-                        rescode = ObjectNotExist;
+                        rescode = (int)VNP_RES_CODE.PASS_NF;
                     else if (Objects((byte)VNPE_DEVICE_TYPE.VNP_OTYPE_USER).Any(user => (string)user.Attribute("parent_l_uid") == (string)stored.Attribute("uid")))
                     {
                         // A user group that still has users is kept, with its camera rights.
@@ -104,7 +101,7 @@ namespace StandInRecorder
                     foreach (XElement item in items)
                     {
                         if (!Apply(item, command == VNPE_COMMAND_ID.CMD_ADD_OBJECT, changed))
-                            rescode = ObjectNotExist;
+                            rescode = (int)VNP_RES_CODE.PASS_NF;
                     }
                 }
 
@@ -306,7 +303,7 @@ namespace StandInRecorder
                 }
             }
 
-            int rescode = settings.Count > 0 && infos.Count == settings.Count ? 0 : ObjectNotExist;
+            int rescode = settings.Count > 0 && infos.Count == settings.Count ? 0 : (int)VNP_RES_CODE.PASS_NF;
             Report("video settings " + string.Join(", ", settings.Select(item => (string)item.Attribute("uid"))) + (rescode == 0 ? "" : " refused"));
             Reply(client, header, rescode, null);
             foreach (XElement info in infos)
@@ -319,7 +316,7 @@ namespace StandInRecorder
         /// </summary>
         void WindowsLogon(Client client, VNP_CMD_HEADER header, byte[] body)
         {
-            int rescode = ParameterInvalid;
+            int rescode = (int)VNP_RES_CODE.PASS_WP;
             if (body.Length == Marshal.SizeOf(typeof(VNP_SYSTEM_SETTING)))
             {
                 XElement setting = Parse(XMLHelperEx.ObjToXml(ObjectByteArrayConverter.ByteArrayToObject(body, typeof(VNP_SYSTEM_SETTING)), "SYSTEM_SETTING").XmlToArray());

@@ -155,7 +155,7 @@ namespace StandInRecorder
                     new XAttribute("multicast_ip", BitConverter.ToUInt32(IPAddress.Parse("239.0.0.1").GetAddressBytes(), 0)),
                     new XAttribute("multicast_port", Port + 2));
             }
-            Reply(client, header, rescode, Recorder.Bytes(reply));
+            Reply(client, header, rescode, Bytes(reply));
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace StandInRecorder
                     if (stream.MediaType != (byte)VNP_MREQ_MTYPE.MREQ_LIVE)
                         stream.TimePos += 0.1 * stream.Speed;
                     double time = stream.MediaType == (byte)VNP_MREQ_MTYPE.MREQ_LIVE
-                        ? (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds : stream.TimePos;
+                        ? (DateTime.UtcNow - TimeTEpoch).TotalSeconds : stream.TimePos;
 
                     byte[] data = new byte[Math.Max(stream.Width * stream.Height / 100, 100)];
                     for (int i = 0; i < data.Length; i++)

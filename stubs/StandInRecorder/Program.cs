@@ -22,16 +22,16 @@ namespace StandInRecorder
             int searchPort = 0;
             bool udp = false;
             bool multicast = false;
-            string state = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "recorder-state.xml");
+            string stateFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "recorder-state.xml");
             for (int i = 1; i < args.Length; i++)
             {
                 if (args[i] == "--udp") udp = true;
                 else if (args[i] == "--multicast") multicast = true;
                 else if (args[i] == "--search") searchPort = int.Parse(args[++i]);
-                else if (args[i] == "--state") state = args[++i];
+                else if (args[i] == "--state") stateFile = args[++i];
             }
 
-            Recorder recorder = new Recorder(state, port, searchPort, udp) { Multicast = multicast };
+            Recorder recorder = new Recorder(stateFile, port, searchPort, udp) { Multicast = multicast };
             recorder.Reported += line => Console.WriteLine(line);
             recorder.Start();
             Console.WriteLine("stand-in recorder on " + Recorder.Address + ": master " + port + ", storage " + (port + 1) +

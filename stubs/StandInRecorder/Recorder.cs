@@ -29,7 +29,6 @@ namespace StandInRecorder
         public const string Address = "127.0.0.1";
 
         static readonly int CmdHeaderSize = Marshal.SizeOf(typeof(VNP_CMD_HEADER));
-        static readonly int EvtHeaderSize = Marshal.SizeOf(typeof(VNP_EVT_HEADER));
 
         readonly object _lock = new object();
         readonly List<Client> _clients = new List<Client>();

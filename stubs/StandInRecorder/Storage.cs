@@ -650,7 +650,7 @@ namespace StandInRecorder
                 new XAttribute("event_status", status),
                 new XAttribute("record_status", (string)camera?.Attribute("recording") ?? "0"),
                 new XAttribute("name", (string)camera?.Attribute("name") ?? ""),
-                new XAttribute("alarm_name", unit == camera ? "" : (string)unit.Attribute("name") ?? (string)unit.Name.LocalName + " " + uid));
+                new XAttribute("alarm_name", unit == camera ? "" : (string)unit.Attribute("name") ?? unit.Name.LocalName + " " + uid));
         }
 
         XElement MediaEvent(uint session, string type)

@@ -34,7 +34,7 @@ namespace TelvoDex.Tests
 
                 // No layout for a recorder under a settings sub-command: nothing is sent.
                 dex.RequestCreateObject(Session.Group, dex.GetNVR(Session.Group), (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_NVR_RECORD);
-                dex.RequestCreateObject(Session.Group, new VNP_DEVICE { type = 2, parent_p_uid = 9, parent_l_uid = 9 }, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_DEVICE);
+                dex.RequestCreateObject(Session.Group, new VNP_DEVICE { type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_ENCODER, parent_p_uid = 9, parent_l_uid = 9 }, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_DEVICE);
                 VNP_DEVICE device = (VNP_DEVICE)Objects(session.Response(ResponseCode.CreateObject_OK).Data).Single();
                 session.Event(EventCode.ObjectEvent);
                 Assert.Equal(new uint[] { 100, device.uid }, dex.GetAllDevices(Session.Group).Select(item => item.uid));
@@ -87,7 +87,7 @@ namespace TelvoDex.Tests
                 session.Response(ResponseCode.ChangeObject_OK);
                 Assert.Equal(new uint[] { 102 }, dex.GetAllAuthCamera(Session.Group, 400));
                 // A group that is no longer there: the refusal names no group.
-                dex.RequestChangeUserGroup(Session.Group, new VNP_USER { uid = 499, type = 34 }, new List<uint> { 101 });
+                dex.RequestChangeUserGroup(Session.Group, new VNP_USER { uid = 499, type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_USER_GROUP }, new List<uint> { 101 });
                 Assert.Equal(Description.ObjectNotExist, session.Response(ResponseCode.ChangeObject_Failed).Description);
 
                 dex.RequestChangeObject(Session.Group, dex.GetNtpServer(Session.Group), (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_SYSTEM_NTP);
@@ -108,10 +108,10 @@ namespace TelvoDex.Tests
 
                 List<VNP_BASE_UNIT> cameras = new List<VNP_BASE_UNIT>
                 {
-                    new VNP_CAMERA { uid = 101, type = 4, parent_p_uid = 100, parent_l_uid = 100, record_video_source = 1 },
-                    new VNP_ALARM_IN { uid = 111, type = 5, parent_p_uid = 101 },
-                    new VNP_ALARM_IN { uid = 113, type = 5, parent_p_uid = 101 },
-                    new VNP_CAMERA { uid = 102, type = 4, parent_p_uid = 100, parent_l_uid = 100, record_video_source = 1 }
+                    new VNP_CAMERA { uid = 101, type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CAMERA, parent_p_uid = 100, parent_l_uid = 100, record_video_source = 1 },
+                    new VNP_ALARM_IN { uid = 111, type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_ALARM_IN, parent_p_uid = 101 },
+                    new VNP_ALARM_IN { uid = 113, type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_ALARM_IN, parent_p_uid = 101 },
+                    new VNP_CAMERA { uid = 102, type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CAMERA, parent_p_uid = 100, parent_l_uid = 100, record_video_source = 1 }
                 };
                 dex.RequestCreateObject(Session.Group, cameras, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_CAMERA_AV);
                 session.Response(ResponseCode.CreateObject_OK);
@@ -134,17 +134,22 @@ namespace TelvoDex.Tests
             {
                 List<VNP_BASE_UNIT> email = new List<VNP_BASE_UNIT>
                 {
-                    new VNP_EMAIL { type = 45 },
-                    new VNP_EMAIL_RECEIVER { type = 46 },
-                    new VNP_EMAIL_CC { type = 47 },
-                    new VNP_EMAIL_CAMERA { uid = 550, type = 48, camera_uid = 102 },
-                    new VNP_EMAIL_CAMERA_ALARM { uid = 112, type = 51, email_uid = 550 }
+                    new VNP_EMAIL { type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL },
+                    new VNP_EMAIL_RECEIVER { type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_RECEIVER },
+                    new VNP_EMAIL_CC { type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CC },
+                    new VNP_EMAIL_CAMERA { uid = 550, type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA, camera_uid = 102 },
+                    new VNP_EMAIL_CAMERA_ALARM { uid = 112, type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA_ALARM, email_uid = 550 }
                 };
                 session.Dex.RequestCreateObject(Session.Group, email, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_EMAIL);
                 session.Response(ResponseCode.CreateObject_OK);
 
                 List<VNP_BASE_UNIT> added = Objects(session.Event(EventCode.ObjectEvent).Data);
-                Assert.Equal(new byte[] { 45, 46, 47, 48, 51 }, added.Select(item => item.type));
+                Assert.Equal(new byte[]
+                {
+                    (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL, (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_RECEIVER,
+                    (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CC, (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA,
+                    (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA_ALARM
+                }, added.Select(item => item.type));
                 Assert.Equal(550u, added.OfType<VNP_EMAIL_CAMERA_ALARM>().Single().email_uid);
             }
         }

@@ -25,7 +25,7 @@ namespace TelvoDex.Tests
                 other.Connect(Session.Group, Recorder.Address, session.Port, "operator", "op5678", VNPE_MODE.MODE_NORMAL, ConnectType.Direct);
                 responses.Wait(e => e.ResponseCode == ResponseCode.Authenticate_OK, "other sign-in");
 
-                other.RequestDeleteObject(Session.Group, new VNP_BASE_UNIT { uid = 102, type = 4 }, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_CAMERA);
+                other.RequestDeleteObject(Session.Group, new VNP_BASE_UNIT { uid = 102, type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CAMERA }, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_CAMERA);
                 responses.Wait(e => e.ResponseCode == ResponseCode.DeleteObject_OK, "delete");
                 other.Disconnect(Session.Group);
 
@@ -42,13 +42,13 @@ namespace TelvoDex.Tests
             using (Session session = new Session())
             {
                 session.LoadObjects();
-                session.Dex.RequestMediaOpen(Session.Group, 5, 101, 0, 1, 0, 0, 0, 0, false, 0, 1);
+                session.Dex.RequestMediaOpen(Session.Group, 5, 101, 0, (int)VNP_MREQ_MTYPE.MREQ_LIVE, 0, 0, 0, 0, false, 0, 1);
                 session.Response(ResponseCode.MediaOpen_OK);
 
                 session.Recorder.Command("camera-fail 101");
                 session.Report("media close camera 101");
                 session.Response(ResponseCode.MediaClose_OK);
-                Assert.Equal(0x100, session.Dex.GetObject(Session.Group, 101).status);
+                Assert.Equal((int)VNPE_CONTROL_STATE.C_CS_DEV_CONNECT_ERR, session.Dex.GetObject(Session.Group, 101).status);
             }
         }
 

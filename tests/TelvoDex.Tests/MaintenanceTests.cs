@@ -22,7 +22,7 @@ namespace TelvoDex.Tests
             return ObjectByteArrayConverter.ByteArrayToString(bytes);
         }
 
-        static List<VNP_BASE_UNIT> List(DeviceEventArgs e)
+        static List<VNP_BASE_UNIT> Objects(DeviceEventArgs e)
         {
             return (List<VNP_BASE_UNIT>)e.Data;
         }
@@ -53,7 +53,7 @@ namespace TelvoDex.Tests
                 Assert.Equal(new[] { 0, 4600 }, new[] { installed.res, installed.port });
 
                 dex.RequestDeviceConnection(Session.Group, 100);
-                Assert.Equal(100u, Assert.Single(List(session.Response(ResponseCode.DeviceConnection_OK))).uid);
+                Assert.Equal(100u, Assert.Single(Objects(session.Response(ResponseCode.DeviceConnection_OK))).uid);
                 session.Report("device connect 100 reconnect 1");
                 dex.RequestDeviceReconnection(Session.Group, 100);
                 session.Response(ResponseCode.DeviceConnection_OK);
@@ -73,7 +73,7 @@ namespace TelvoDex.Tests
                 dex.RequestDiskInfoList(Session.Group, 101);
                 dex.RequestSystemInformation(Session.Group, 999, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_OBJECT_ALL);
                 dex.RequestDiskInfoList(Session.Group, 9);
-                Assert.Equal("A", Text(List(session.Response(ResponseCode.DiskInfoList_OK)).OfType<VNP_DISK_INFO>().Single().disk_name));
+                Assert.Equal("A", Text(Objects(session.Response(ResponseCode.DiskInfoList_OK)).OfType<VNP_DISK_INFO>().Single().disk_name));
                 dex.RequestSystemInformation(Session.Group, 9, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_OBJECT_ALL);
                 session.Response(ResponseCode.ObjectList_OK);
 
@@ -90,9 +90,9 @@ namespace TelvoDex.Tests
                 session.Response(ResponseCode.Get_TimeZoneInformation_OK);
                 int timezone = 0;
                 byte daylight = 0;
-#pragma warning disable 618
+#pragma warning disable 612
                 dex.GetTimezoneInfo(Session.Group, 9, ref timezone, ref daylight);
-#pragma warning restore 618
+#pragma warning restore 612
                 Assert.Equal(new[] { 60, 1 }, new[] { timezone, daylight });
 
                 dex.RequestGetSetupAuth(Session.Group);
@@ -115,8 +115,8 @@ namespace TelvoDex.Tests
             using (Session session = new Session())
             {
                 session.LoadObjects();
-                session.Dex.RequestCreateObject(Session.Group, new VNP_DEVICE { type = 2, parent_p_uid = 9, parent_l_uid = 9 }, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_DEVICE);
-                uint uid = List(session.Response(ResponseCode.CreateObject_OK)).Single().uid;
+                session.Dex.RequestCreateObject(Session.Group, new VNP_DEVICE { type = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_ENCODER, parent_p_uid = 9, parent_l_uid = 9 }, (byte)VNPE_SUB_COMMAND_ID.CMD_SUB_DEVICE);
+                uint uid = Objects(session.Response(ResponseCode.CreateObject_OK)).Single().uid;
 
                 // The export holds the new device; the file, changed, becomes the recorder's objects.
                 session.Dex.RequestConfigExport(Session.Group, 9, Encoding.UTF8.GetBytes("nvr.cfg"));
@@ -171,7 +171,7 @@ namespace TelvoDex.Tests
                 Assert.Equal(0UL, BackupSize(session));
 
                 dex.RequestAutoDiskDistribution(Session.Group, true);
-                Assert.Equal(2, List(session.Response(ResponseCode.AutoDiskDistribution_OK)).OfType<VNP_CAMERA>().Count());
+                Assert.Equal(2, Objects(session.Response(ResponseCode.AutoDiskDistribution_OK)).OfType<VNP_CAMERA>().Count());
                 session.LoadObjects();
                 Assert.Equal((byte)'A', ((VNP_CAMERA)dex.GetObject(Session.Group, 102)).current_disk);
 

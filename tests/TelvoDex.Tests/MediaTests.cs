@@ -9,7 +9,7 @@ namespace TelvoDex.Tests
     public class MediaTests
     {
         const uint MediaID = 5;
-        const int Live = 1;
+        const int Live = (int)VNP_MREQ_MTYPE.MREQ_LIVE;
 
         /// <summary>
         /// Collects the frames the host receives, with the media ID they came under.
