@@ -100,12 +100,20 @@ namespace TelvoDex.Tests
                 session.Dex.RequestMediaControl((int)MediaID, 0, 1765002000, 1, 1, 0, 0);
                 frames.Wait(item => item.Item2.FrameTime >= 1765002000000L, "frame after the seek");
 
+                // A live stream on the same media channel is the clock: its frames carry the time
+                // they were sent, and the channel keeps the order in which frames were sent.
+                const uint Clock = 6;
+                session.Dex.RequestMediaOpen(Session.Group, Clock, 102, 0, Live, 0, 0, 0, 0, false, 0, 2);
                 session.Dex.RequestMediaControl((int)MediaID, 0, 0, 1, 0, 0, 0);
-                session.Report("media control session");
-                System.Threading.Thread.Sleep(300);
-                int before = frames.All().Count;
-                System.Threading.Thread.Sleep(300);
-                Assert.Equal(before, frames.All().Count);
+                session.Reports.Wait(line => line.StartsWith("media control session") && line.Contains(" speed 0 "), "pause");
+                long paused = (long)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalMilliseconds;
+
+                // The first live frame sent after the pause comes behind every frame sent before it;
+                // the next one comes from a later tick, in which a playing stream would get a frame.
+                long sent = frames.Wait(item => item.Item1 == Clock && item.Item2.FrameTime > paused, "live frame after the pause").Item2.FrameTime;
+                int before = frames.All().Count(item => item.Item1 == MediaID);
+                frames.Wait(item => item.Item1 == Clock && item.Item2.FrameTime > sent, "live frame of a later tick");
+                Assert.Equal(before, frames.All().Count(item => item.Item1 == MediaID));
             }
         }
 
