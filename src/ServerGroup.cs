@@ -49,7 +49,7 @@ namespace TelvoDex
         /// <summary>
         /// Each camera's preset indexes, from the recorder's preset replies.
         /// </summary>
-        Dictionary<uint, List<int>> _presetList = new Dictionary<uint, List<int>>();
+        Dictionary<uint, List<int>> _presets = new Dictionary<uint, List<int>>();
 
         public ServerGroup(int serverGroupID)
         {
@@ -173,9 +173,9 @@ namespace TelvoDex
                     VNP_PTZ_LIST ptzList = e.Data as VNP_PTZ_LIST;
                     if (ptzList != null)
                     {
-                        lock (_presetList)
+                        lock (_presets)
                         {
-                            _presetList[ptzList.uid] = ptzList.list.Select(item => item.index).ToList();
+                            _presets[ptzList.uid] = ptzList.list.Select(item => item.index).ToList();
                         }
                     }
                     break;
@@ -481,10 +481,10 @@ namespace TelvoDex
 
         public List<int> GetPreset(uint cameraID)
         {
-            lock (_presetList)
+            lock (_presets)
             {
                 List<int> list;
-                return _presetList.TryGetValue(cameraID, out list) ? new List<int>(list) : new List<int>();
+                return _presets.TryGetValue(cameraID, out list) ? new List<int>(list) : new List<int>();
             }
         }
 

@@ -2,8 +2,8 @@ namespace TelvoDex.Common
 {
     /// <summary>
     /// Result codes of the backup and device-connection replies, and the object status bit that
-    /// marks a removed device. Each code has the number of the other codes that raise the same
-    /// Description.
+    /// marks a removed device. A code that raises the same Description as a VNP_RES_CODE member
+    /// has that member's number.
     /// </summary>
     public static class VMSCommon
     {

@@ -1,7 +1,7 @@
 namespace TelvoDex.Enumerations
 {
     /// <summary>
-    /// How a server group is reached; passed through to the group's master connection.
+    /// How a server group is reached, as the host gives it to Connect; there is one way, Direct.
     /// </summary>
     public enum ConnectType
     {

@@ -5,6 +5,6 @@ namespace TelvoDex.Enumerations
     /// </summary>
     public static class VNPE_CMD_TYPE
     {
-        public const byte VNPE_CMD_REQUEST = 1;
+        public const byte VNPE_CMD_REQUEST = (byte)VNPE_RECV_TYPE.CMD_PACKET;
     }
 }

@@ -3,9 +3,9 @@ namespace TelvoDex.Enumerations
     /// <summary>
     /// Object type number, the value of VNP_BASE_UNIT.type and of the "type" attribute of an object
     /// element. Every other object-type vocabulary (VNPE_UNIT_TYPE, ObjectTypeID, VNP_TYPE,
-    /// VNPE_OBJECT_TYPE, VNPDATATYPE, VNPE_COMMAND_ID.CMD_TYPE_*, Common.ObjectType,
-    /// Common.ITEM_TYPE) takes its numbers from this one. Type 56 (IP filter) and 67 (user-group
-    /// camera right) have no name here.
+    /// VNPE_OBJECT_TYPE, VNPDATATYPE, VNPE_COMMAND_ID.CMD_TYPE_*, VNP_BASE_UNIT's type constants,
+    /// Common.ObjectType, Common.ITEM_TYPE) takes its numbers from this one. Type 56 (IP filter)
+    /// and 67 (user-group camera right) have no name here.
     /// </summary>
     public enum VNPE_DEVICE_TYPE
     {

@@ -1,7 +1,8 @@
 namespace TelvoDex.Enumerations
 {
     /// <summary>
-    /// Media kind a search asks for; audio is sent as mode 1, video as mode 0.
+    /// Media kind: the "mode" a search asks for (audio 1, video 0) and MEDIA_VIDEO_HEADER.stream_type
+    /// of a frame.
     /// </summary>
     public enum VNPE_MEDIA_TAG_ENUM
     {

@@ -28,8 +28,6 @@ namespace TelvoDex.Network
 
         public override void Connect(string address, int port)
         {
-            _buf = new byte[Marshal.SizeOf(typeof(VNP_HEADER))];
-            _packet = null;
             _closed = false;
             _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
@@ -194,7 +192,7 @@ namespace TelvoDex.Network
         /// </summary>
         public void OnThreadReceive()
         {
-            BeginReceive(_buf.Length);
+            BeginReceive(Marshal.SizeOf(typeof(VNP_HEADER)));
         }
 
         protected override void BeginReceive(int size)

@@ -1,5 +1,7 @@
 using System.Runtime.InteropServices;
 
+using TelvoDex.Enumerations;
+
 namespace TelvoDex.Structs
 {
     /// <summary>
@@ -11,17 +13,17 @@ namespace TelvoDex.Structs
     public class VNP_BASE_UNIT
     {
         /// <summary>type of a camera.</summary>
-        public const byte VNP_CAMERA = 4;
+        public const byte VNP_CAMERA = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_CAMERA;
         /// <summary>type of a storage server (NVR).</summary>
-        public const byte VNP_STORAGE_SERVER = 9;
+        public const byte VNP_STORAGE_SERVER = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_NVR;
         /// <summary>type of a user group.</summary>
-        public const byte VNP_USER_GROUP = 34;
+        public const byte VNP_USER_GROUP = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_USER_GROUP;
         /// <summary>type of an e-mail configuration.</summary>
-        public const byte VNP_EMAIL_CONFIGURATION = 45;
+        public const byte VNP_EMAIL_CONFIGURATION = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL;
         /// <summary>type of an e-mail camera-alarm link.</summary>
-        public const byte VNP_EMAIL_CAMERAS_ALARMS = 51;
+        public const byte VNP_EMAIL_CAMERAS_ALARMS = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_EMAIL_CAMERA_ALARM;
         /// <summary>type of the time-server (NTP) object.</summary>
-        public const byte VNP_NTP = 66;
+        public const byte VNP_NTP = (byte)VNPE_DEVICE_TYPE.VNP_OTYPE_NTP;
         /// <summary>type of a network storage system.</summary>
         public const byte VNP_NETWORK_STORAGE = 70;
         /// <summary>type of a policy translated for one camera (parent_l_uid is the camera).</summary>
